@@ -1,0 +1,28 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace SelriVio.Client.ClientSide.Converter
+{
+    public class MicroFontSize : IValueConverter
+    {
+        /// <summary>
+        /// Returns 10 when the main page is 360 units wide or narrower, 12 otherwise. The bound
+        /// value is ignored.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (Application.Current.MainPage.Width <= 360)
+            {
+                return 10;
+            }
+
+            return 12;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return null;
+        }
+    }
+}

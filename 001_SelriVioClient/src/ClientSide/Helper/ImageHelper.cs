@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace SelriVio.Client.ClientSide.Helper
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class ImageHelper
+    {
+    }
+}

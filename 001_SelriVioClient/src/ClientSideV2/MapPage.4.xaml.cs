@@ -1,0 +1,6 @@
+namespace SelriVio.Client.ClientSideV2
+{
+    public partial class MapPage : IHelpers.GoogleAnalHelper.TrackedPage
+    {
+    }
+}
