@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
-using SelriVio.Core.Common.Settings;
+using static SelriVio.Core.Common.Settings;
 using SelriVio.Core.Helper;
 using System;
 using System.Collections.Generic;

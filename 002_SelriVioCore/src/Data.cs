@@ -1,8 +1,6 @@
 using SQLite;
 using SelriVio.Core.APILayer;
-using SelriVio.Core.DataAccess;
 using Xamarin.Forms;
-using SelriVio.Core.Services;
 using SelriVio.Core.Helpers;
 
 namespace SelriVio.Core

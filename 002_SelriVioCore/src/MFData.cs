@@ -795,11 +795,6 @@ namespace SelriVio.Core
         public static System.Globalization.CultureInfo CurrentCulture { get; private set; } = null;
 
         public static Translations Translations { get; set; } = null;
-        /// <summary>
-        /// DefaultTranslations is set from DefaultTranslationsEN through a static initializer.
-        /// Moving these two declarations changes the order in which the initializers run.
-        /// </summary>
-        public static Dictionary<string, string> DefaultTranslations = DefaultTranslationsEN;
         public static Dictionary<string, string> DefaultTranslationsEN { get; private set; } = new Dictionary<string, string>
         {
             { "system-request", "Запрос" },
@@ -810,6 +805,11 @@ namespace SelriVio.Core
             { "dialog-no", "Нет" },
             { "dialog-error", "Ошибка" }
         };
+        /// <summary>
+        /// DefaultTranslations is set from DefaultTranslationsEN through a static initializer, so it
+        /// is declared after it: static initializers run in declaration order.
+        /// </summary>
+        public static Dictionary<string, string> DefaultTranslations = DefaultTranslationsEN;
 
         public static string CurrentPhoneMask { get; set; } = null;
 

@@ -530,7 +530,7 @@ namespace SelriVio.Core
             }
             else
             {
-                resp = await ExecuteCommand(BoosterApiCommand.ClientGetData, new string[]
+                resp = await ExecuteCommand(BoosterApiCommand.RegData, new string[]
                 {
                     MFData.ActiveClient.ServiceID.ToString(),
                     "1",
@@ -1450,7 +1450,7 @@ namespace SelriVio.Core
             }
             BoosterApiResponse resp = null;
 
-            resp = await ExecuteCommand(BoosterApiCommand.BoosterGetInfo, new string[] { booster.ServiceID.ToString() });
+            resp = await ExecuteCommand(BoosterApiCommand.OrderGetBoosterInfo, new string[] { booster.ServiceID.ToString() });
             if (!string.IsNullOrEmpty(resp.ErrorMessage))
             {
                 return resp.ErrorMessage;

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Newtonsoft.Json;
 
 using SelriVio.Core.BusinessLayer.ObjectModel;
-using Utils = SelriVio.Core.BusinessLayer.Utils;
 
 using System;
 using System.Linq;
