@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using SelriVio.Core;
 using SelriVio.Core.Common;
 using Plugin.Settings.Abstractions;
-using SelriVio.Client.ClientSideV2.HelperViews;
 using SelriVio.Client.ClientSideV2.Pages;
 
 namespace SelriVio.Client
@@ -55,7 +54,7 @@ namespace SelriVio.Client
 
         protected override async void OnStart()
         {
-            MFData.DBInit();
+            MFData.DBInit(AppType.Client);
 
             bool locationPermission = await DependencyService.Get<IAPIHelper>().RequestLocationsPermissions();
 

@@ -10,7 +10,7 @@ using SelriVio.Client.ClientSide.Helper;
 using SelriVio.Client.ClientSideV2.Pages;
 using SelriVio.Client.IHelpers;
 using SelriVio.Core;
-using SelriVio.Core.Common.Settings;
+using static SelriVio.Core.Common.Settings;
 using SelriVio.Client.ExtendedControlsV2;
 using SelriVio.Client.IHelpers.GoogleAnalHelper;
 

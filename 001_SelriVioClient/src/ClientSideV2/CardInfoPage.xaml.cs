@@ -1,5 +1,4 @@
 using SelriVio.Client.IHelpers;
-using SelriVio.Client.Settings;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;

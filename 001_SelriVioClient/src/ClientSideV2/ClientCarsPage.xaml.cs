@@ -1,4 +1,4 @@
-using SelriVio.Client.ClientSide.Helper.Interfaces;
+using static SelriVio.Client.ClientSide.Helper.Interfaces;
 using SelriVio.Client.ExtendedControlsV2;
 using SelriVio.Core;
 using System;

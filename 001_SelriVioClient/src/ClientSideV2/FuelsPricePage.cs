@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using SelriVio.Client.IHelpers.GoogleAnalHelper;
-using SelriVio.Client.Views;
 using SelriVio.Core;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

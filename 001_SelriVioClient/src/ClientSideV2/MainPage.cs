@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using SelriVio.Client.ClientSide.Helper.Interfaces;
+using static SelriVio.Client.ClientSide.Helper.Interfaces;
 using SelriVio.Client.ClientSideV2.Views;
 using SelriVio.Client.IHelpers;
 using SelriVio.Core;

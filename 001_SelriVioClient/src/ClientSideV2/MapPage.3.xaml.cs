@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using SelriVio.Client.ExtendedControlsV2;
 using SelriVio.Client.IHelpers.GoogleAnalHelper;
-using SelriVio.Client.Popups;
 using SelriVio.Core;
 using Newtonsoft.Json;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using SelriVio.Client.ExtendedControlsV2;
 using SelriVio.Client.IHelpers;
 using SelriVio.Client.IHelpers.GoogleAnalHelper;
-using SelriVio.Client.Models.OrderRequest.SingleOrder;
 using SelriVio.Core;
 using System;
 using System.Linq;

@@ -59,8 +59,8 @@ namespace SelriVio.Client.ClientSideV2
                 pricesActual = false;
 
                 OrderDetailInfo.CloseView();
-                UpdatePaymentInfo();
-                UpdatePaymentRestriction();
+                prepareMap();
+                prepareMap(this, EventArgs.Empty);
 
                 UpdateMapAreas();
             }

@@ -1,5 +1,4 @@
 using SelriVio.Client.IHelpers.GoogleAnalHelper;
-using SelriVio.Client.Popups;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 using SelriVio.Client.IHelpers.GoogleAnalHelper;
-using SelriVio.Client.ClientSide.Helper.Interfaces;
+using static SelriVio.Client.ClientSide.Helper.Interfaces;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using Xamarin.Forms.Xaml;

@@ -4,7 +4,6 @@ using SelriVio.Client.IHelpers;
 using SelriVio.Client.IHelpers.GoogleAnalHelper;
 using SelriVio.Client.IHelpers.Netvorking;
 using SelriVio.Core.SharedResources;
-using SelriVio.Core.SharedResources.Helpers.DynamicUrlHelpers;
 using SelriVio.Core.SharedResources.Helpers.UrlHelpers;
 using SelriVio.Core.SharedResources.MobileServicesModels;
 using Newtonsoft.Json;
@@ -19,7 +18,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SelriVio.Client.ClientSideV2
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentCardPage : TrackedPage
     {
         private Grid checkBox0;
@@ -75,13 +73,8 @@ namespace SelriVio.Client.ClientSideV2
             InitializeComponent();
         }
 
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            GetCustomerCards();
-        }
-
         #region MER-405
+        private object _userLoginInfo;
         private bool _isPending;
         private string _responseToken;
         private JsonSerializer _serializer = new JsonSerializer();

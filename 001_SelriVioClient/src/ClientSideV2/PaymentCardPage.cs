@@ -324,7 +324,7 @@ namespace SelriVio.Client.ClientSideV2
                 {
                     switch (curPromo.DiscountKind) 
                     {
-                        case PromoDiscountKind.Delivery:
+                        case PromoDiscountKind.ServiceFee:
                             promoCondition = "payment-discountfordelivery".Translate() + " ";
 
                             if (curPromo.DiscountType == PromoDiscountType.Percent) 
@@ -338,7 +338,7 @@ namespace SelriVio.Client.ClientSideV2
 
                                 promoCondition += ((int)Math.Abs(curPromo.DiscountValue)) + "% (" + discountServiceByPromo + " " + MFData.FuelCurrency +  ")";
                             }
-                            else if (curPromo.DiscountType == PromoDiscountType.Money) 
+                            else if (curPromo.DiscountType == PromoDiscountType.Value) 
                             {
                                 discountServiceByPromo = Math.Abs(curPromo.DiscountValue);
                                 if(discountServiceByPromo > Order.ServiceCost)
@@ -359,7 +359,7 @@ namespace SelriVio.Client.ClientSideV2
 
                                 promoCondition += ((int)Math.Abs(curPromo.DiscountValue)) + "% (" + (discountByLiterByPromo + " " + MFData.FuelCostItem) + ")";
                             }
-                            else if (curPromo.DiscountType == PromoDiscountType.Money) 
+                            else if (curPromo.DiscountType == PromoDiscountType.Value) 
                             {
                                 promoCondition += Math.Abs(curPromo.DiscountValue) + " " + MFData.FuelCurrency;
 

@@ -73,6 +73,7 @@ namespace SelriVio.Client.ClientSideV2
         {
             base.OnAppearing();
             App.NavPage.Title = "order-additionalparams".Translate();
+            GetCustomerCards();
         }
 
 

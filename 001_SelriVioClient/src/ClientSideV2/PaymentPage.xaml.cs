@@ -11,7 +11,7 @@ using Xamarin.Forms.Xaml;
 namespace SelriVio.Client.ClientSideV2
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class PaymentPage : GoogleAnalHelper.TrackedPage, IWebViewParentPage
+    public partial class PaymentPage : IHelpers.GoogleAnalHelper.TrackedPage, IWebViewParentPage
     {
         public override string Tag => "Страница оплаты";
 

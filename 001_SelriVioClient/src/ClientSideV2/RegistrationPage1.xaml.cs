@@ -1,6 +1,5 @@
 using SelriVio.Client.ClientSideV2.Pages;
 using SelriVio.Client.IHelpers.GoogleAnalHelper;
-using SelriVio.Client.PagesV2.MenuSideSettings;
 using SelriVio.Core.Helper;
 using Plugin.Settings;
 using Rg.Plugins.Popup.Extensions;

@@ -4,7 +4,7 @@ using SelriVio.Client.ExtendedControlsV2;
 using SelriVio.Client.Helpers;
 using SelriVio.Client.IHelpers;
 using SelriVio.Core;
-using SelriVio.Core.Common.Settings;
+using static SelriVio.Core.Common.Settings;
 using SelriVio.Core.Helper;
 using Plugin.Media.Abstractions;
 using Xamarin.Forms;

@@ -2,17 +2,15 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using SelriVio.Client.Abstractions;
 using SelriVio.Client.ClientSide.Pages.ClientPages.Models;
 using SelriVio.Client.ClientSideV2.Popups;
 using SelriVio.Client.ExtendedControls;
 using SelriVio.Core;
-using SelriVio.Core.Client;
+using static SelriVio.Core.Client;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using SelriVio.Core.Resources;
 using SelriVio.Client.ExtendedControlsV2;
 
 namespace SelriVio.Client.ClientSideV2.Views

@@ -19,7 +19,8 @@ namespace SelriVio.Client.ClientSideV2.Views
         public enum OrderDetailType
         {
             NewOrder,
-            BeforeCommit
+            BeforeCommit,
+            InProgress
         }
 
         public OrderDetailType OrderType { get; private set; }

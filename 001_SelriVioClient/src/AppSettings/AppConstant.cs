@@ -1,0 +1,8 @@
+namespace replace._139159_6039_4110_9148_AA672BAF3428.AppSettings
+{
+    public static class AppConstant
+    {
+        public const string DATA_PROCESSOR_SERVER_HOST_NAME_URL = "https://fuel-service.example";
+        public const string CLIENT_GET_ALL_CARDS = "/api/cards";
+    }
+}
