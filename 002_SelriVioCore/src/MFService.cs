@@ -15,8 +15,8 @@ namespace SelriVio.Core
 {
     public static class MFService
     {
-        private const string CLIENT_API_URL = "https://fuel-service.example/api/apiClient.php?";
-        private const string CLIENT_API_ORG_URL = "https://corporate-fuel.example/api/apiLegalClient.php?";
+        public static string CLIENT_API_URL = "https://fuel-service.example/api/apiClient.php?";
+        public static string CLIENT_API_ORG_URL = "https://corporate-fuel.example/api/apiLegalClient.php?";
         private const string BOOSTER_API_URL = "https://fuel-service.example/api/apiMobile.php?";
         private const string BOOSTER_API_ORG_URL = "https://corporate-fuel.example/api/API.php?";
         private const string RESP_OK = "OK";

@@ -27,7 +27,7 @@ namespace SelriVio.Client.ClientSideV2
                 // Search text is escaped so spaces, ampersands and non-Latin letters cannot break
                 // the query string; null text becomes an empty input. Region falls back to "RU"
                 // when no country setting is loaded.
-                Uri l = new Uri(string.Format("https://maps.googleapis.com/maps/api/place/autocomplete/json?" + "input={0}&types=geocode&region={1}&key={2}",
+                Uri l = new Uri(string.Format(MapApiHost + "/maps/api/place/autocomplete/json?" + "input={0}&types=geocode&region={1}&key={2}",
                     Uri.EscapeDataString(entrySearch.Text ?? string.Empty),
                     MFData.CurrentCountrySetting?.countryCode ?? "RU", MapApiKey));
                 try

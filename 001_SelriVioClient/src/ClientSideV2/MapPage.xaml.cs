@@ -22,6 +22,7 @@ namespace SelriVio.Client.ClientSideV2
     public partial class MapPage : TrackedPage
     {
         public const string MapApiKey = "YOUR_GOOGLE_MAPS_API_KEY";
+        public static string MapApiHost = "https://maps.googleapis.com";
 
         Geocoder geocoder = new Geocoder();
         GeoLocation carLocation; //Координаты выбранной точки
@@ -254,7 +255,7 @@ namespace SelriVio.Client.ClientSideV2
                                 // geocoding web service.
                                 using (HttpClient hc = new HttpClient())
                                 {
-                                    Uri gmapUri = new Uri(string.Format("https://maps.googleapis.com/maps/api/geocode/json?place_id={0}&key={1}", location.Id, MapApiKey));
+                                    Uri gmapUri = new Uri(string.Format(MapApiHost + "/maps/api/geocode/json?place_id={0}&key={1}", location.Id, MapApiKey));
                                     try
                                     {
                                         dynamic obj = JsonConvert.DeserializeObject(await hc.GetStringAsync(gmapUri));

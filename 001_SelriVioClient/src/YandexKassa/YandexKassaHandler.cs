@@ -17,7 +17,7 @@ namespace SelriVio.Client.YandexKassa
     public static class YandexKassaHandler
     {
         private static HttpClient httpClient;
-        private static readonly string YandexKassaPaymentUrl = "https://payment.yandex.net/api/v3/payments";
+        public static string YandexKassaPaymentUrl = "https://payment.yandex.net/api/v3/payments";
         public static PaymentData Info => Data.YandexPaymentData;
         private static string ShopId => Info.ShopId;
         private static string Secret => Info.Secret;

@@ -1,0 +1,101 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using SelriVio.Client;
+using SelriVio.Core;
+using SelriVio.Core.Common;
+using SelriVio.Phone;
+using SelriVio.Server;
+using Xunit;
+
+namespace SelriVio.Tests
+{
+    /// <summary>
+    /// The server stand-in in-process on a free loopback port, and phones that each start like a
+    /// new process: the app's static state back to how it was before the first start.
+    /// </summary>
+    public class AppFixture : IDisposable
+    {
+        static readonly Assembly[] AppAssemblies = { typeof(MFData).Assembly, typeof(App).Assembly, typeof(Rg.Plugins.Popup.Services.PopupNavigation).Assembly };
+        readonly List<(FieldInfo Field, object Value)> initial;
+        readonly string root = Path.Combine(Path.GetTempPath(), "selrivio-tests-" + Guid.NewGuid().ToString("N"));
+
+        public AppFixture()
+        {
+            Directory.CreateDirectory(root);
+            Environment.SetEnvironmentVariable("SELRIVIO_DATA_DIR", Path.Combine(root, "none"));
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Server = new FuelServer(port);
+            Server.Start();
+            initial = AppAssemblies.SelectMany(a => a.GetTypes()).Where(t => !t.IsGenericTypeDefinition)
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => !f.IsLiteral && !f.IsInitOnly && !f.Name.Contains("BackingField") || f.Name.Contains("BackingField") && !f.IsInitOnly)
+                .Select(f => (f, Copy(f.GetValue(null)))).ToList();
+        }
+
+        public FuelServer Server { get; }
+
+        static object Copy(object value)
+        {
+            return value is IList list && value.GetType().GetConstructor(Type.EmptyTypes) != null
+                ? Activator.CreateInstance(value.GetType(), list) : value;
+        }
+
+        /// <summary>
+        /// A phone with its own data folder (a new install), or with the given one (a restart).
+        /// </summary>
+        public Phone.Phone Start(string dataDir = null)
+        {
+            foreach (var (field, value) in initial)
+                field.SetValue(null, Copy(value));
+            MFService.ReqLog.Clear();
+            dataDir = dataDir ?? Path.Combine(root, Guid.NewGuid().ToString("N"));
+            var phone = new Phone.Phone(dataDir, Server.BaseUrl);
+            var fresh = new AppState();
+            foreach (var p in typeof(AppState).GetProperties())
+                p.SetValue(Settings.AppState, p.GetValue(fresh));
+            phone.Start();
+            DataDir = dataDir;
+            return phone;
+        }
+
+        public string DataDir { get; private set; }
+
+        /// <summary>
+        /// The screen once it shows the text: answers from the server come in their own time.
+        /// </summary>
+        public string Until(Phone.Phone phone, string text, int seconds = 20)
+        {
+            var screen = phone.Screen();
+            for (var end = DateTime.Now.AddSeconds(seconds); !screen.Contains(text) && DateTime.Now < end; screen = phone.Screen())
+                System.Threading.Thread.Sleep(100);
+            Assert.Contains(text, screen);
+            return screen;
+        }
+
+        public void Dispose()
+        {
+            Server.Stop();
+            try
+            {
+                Directory.Delete(root, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+}
