@@ -560,7 +560,7 @@ namespace SelriVio.Core
 
         /// <summary>
         /// Only the stored password is cleared before the client is detached. The client row itself
-        /// stays in the database.
+        /// stays in the database; the detached state is saved too, so the next start registers.
         /// </summary>
         public static async void DropActiveClient()
         {
@@ -570,6 +570,7 @@ namespace SelriVio.Core
                 await SaveAppData();
             }
             appData.ActiveClient = null;
+            await SaveAppData();
         }
 
         /// <summary>

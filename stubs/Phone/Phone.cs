@@ -102,7 +102,11 @@ namespace SelriVio.Phone
                 StaticDeviceInfo.SmallFontSize = 14;
                 StaticDeviceInfo.MediumFontSize = 17;
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
-                    AddDialog(new Dialog { Title = args.Title, Message = args.Message, Buttons = { args.Accept, args.Cancel }, Answer = a => args.SetResult(a == args.Accept) }));
+                {
+                    var d = new Dialog { Title = args.Title, Message = args.Message, Answer = a => args.SetResult(a == args.Accept) };
+                    d.Buttons.AddRange(new[] { args.Accept, args.Cancel }.Where(b => b != null));
+                    AddDialog(d);
+                });
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) =>
                 {
                     var d = new Dialog { Title = args.Title, Answer = args.SetResult };
@@ -151,8 +155,11 @@ namespace SelriVio.Phone
             }
         }
 
+        static readonly PropertyInfo IsPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? typeof(Element).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+
         /// <summary>
-        /// Pages that became visible get Appearing, pages that left get Disappearing.
+        /// Pages that became visible get a renderer (alerts they raise are shown) and Appearing;
+        /// pages that left get Disappearing. Popups appear and go through PopupNavigation.
         /// </summary>
         bool UpdateShownPages()
         {
@@ -165,17 +172,20 @@ namespace SelriVio.Phone
                 if (md.Master != null) now.Add(md.Master);
                 if (md.Detail != null) now.Add(md.Detail);
             }
+            now.AddRange(PopupNavigation.PopupStack);
             bool changed = false;
             foreach (var page in shown.Except(now).ToList())
             {
                 shown.Remove(page);
-                page.SendDisappearing();
-                changed = true;
+                if (!(page is Rg.Plugins.Popup.Pages.PopupPage))
+                    page.SendDisappearing();
             }
             foreach (var page in now.Except(shown).ToList())
             {
                 shown.Add(page);
-                page.SendAppearing();
+                IsPlatformEnabled.SetValue(page, true);
+                if (!(page is Rg.Plugins.Popup.Pages.PopupPage))
+                    page.SendAppearing();
                 changed = true;
             }
             return changed;
@@ -365,9 +375,9 @@ namespace SelriVio.Phone
                                 CollectNames(page, names);
                         if (!(value is Element child) || names.ContainsKey(child))
                             continue;
-                        names[child] = f.Name;
+                        names[child] = f.Name.StartsWith("<") ? f.Name.Substring(1, f.Name.IndexOf('>') - 1) : f.Name;
                         if (child.GetType().GetProperty("PickerControl")?.GetValue(child) is Picker picker)
-                            names[picker] = f.Name;
+                            names[picker] = names[child];
                     }
             }
         }
@@ -405,7 +415,7 @@ namespace SelriVio.Phone
                     text.AppendLine($"  editor {label}\"{ed.Text}\"");
                     break;
                 case Button b:
-                    text.AppendLine($"  button {label}[{b.Text}]");
+                    text.AppendLine($"  button {label}[{b.Text}]" + (b.Opacity < 1 ? " (dimmed)" : ""));
                     break;
                 case Picker p:
                     text.AppendLine($"  picker {label}{(p.SelectedIndex >= 0 ? "\"" + p.Items[p.SelectedIndex] + "\"" : "(" + p.Title + ")")} items: " + string.Join(", ", p.Items.Select((x, i) => i + ") " + x)));
@@ -425,8 +435,12 @@ namespace SelriVio.Phone
                     foreach (var item in lv.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>())
                         text.AppendLine($"    {i++}) {ItemText(lv, item)}");
                     return;
-                case Image img when name != null && ((img as View).GestureRecognizers.Count > 0 || img is LongPressImage):
-                    text.AppendLine($"  image {name}");
+                case CustomMap map:
+                    text.AppendLine($"  map {label}at {map.CurrentRegion?.Latitude.ToString(CultureInfo.InvariantCulture)},{map.CurrentRegion?.Longitude.ToString(CultureInfo.InvariantCulture)}"
+                        + $", {map.CustomAreas?.Count ?? 0} areas, pins: " + string.Join("; ", map.CustomPins.Select(p => $"{p.Caption} {p.Details} ({p.Location.Latitude.ToString(CultureInfo.InvariantCulture)},{p.Location.Longitude.ToString(CultureInfo.InvariantCulture)})")));
+                    break;
+                case Image img when name != null && img.Source != null:
+                    text.AppendLine($"  image {name} " + ((img.Source as FileImageSource)?.File ?? (img.Source != null ? "(picture)" : "")));
                     break;
             }
             foreach (var child in Children(e))

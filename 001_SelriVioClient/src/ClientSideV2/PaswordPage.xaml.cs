@@ -60,9 +60,10 @@ namespace SelriVio.Client.ClientSideV2
             else
             {
                 App.ClearTestLog();
-                // The ServiceID is stored and saved before the root page is replaced, so the
+                // The ServiceID and the PIN are stored and saved before the root page is replaced, so the
                 // registered identity outlives this page.
                 MFData.ActiveClient.ServiceID = result.ServiceID;
+                MFData.ActiveClient.Pass = lbPassword.Text;
                 MFData.SaveAppData();
                 Application.Current.MainPage = new MainPage(App.Instance.mapPage);
             }
