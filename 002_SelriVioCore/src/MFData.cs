@@ -819,7 +819,8 @@ namespace SelriVio.Core
         /// Language precedence is the explicit argument, then the first two letters of the active
         /// client's AppLang, then the saved setting, then the device culture. Only the device path
         /// fills in the full culture code; for example, "ru-RU" gives lang "ru" and cultureCode
-        /// "ru-RU". IsCultureSetUp stays false if no language is found or a call throws.
+        /// "ru-RU"; the others use the language itself. IsCultureSetUp stays false if no language
+        /// is found or a call throws.
         /// </summary>
         public static async Task<bool> SetCurrentCulture(string langCode = "")
         {
@@ -851,6 +852,8 @@ namespace SelriVio.Core
                     cultureCode = lang;
                 }
             }
+            if (string.IsNullOrEmpty(cultureCode))
+                cultureCode = lang;
 
             // Languages are matched by prefix, ignoring case. If the chosen language is not
             // offered, the default language is used. If neither exists, the method returns false

@@ -510,6 +510,7 @@ namespace SelriVio.Phone
 
         public void Dispose()
         {
+            WaitIdle();
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             loop.Stop();

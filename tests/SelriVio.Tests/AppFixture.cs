@@ -81,6 +81,28 @@ namespace SelriVio.Tests
             return screen;
         }
 
+        /// <summary>
+        /// A new install signed in as the data file's user (+7 999 000-00-01, PIN 1234), on the map.
+        /// </summary>
+        public Phone.Phone SignedIn(string number = "79990000001", string pin = "1234")
+        {
+            var phone = Start();
+            Until(phone, "entry lbPhoneNumber \"+7 (\"");
+            EnterNumber(phone, number);
+            Until(phone, "== AutorizationPage");
+            foreach (var digit in pin)
+                phone.Do("tap Btn" + digit);
+            Until(phone, "== MapPage");
+            return phone;
+        }
+
+        public static void EnterNumber(Phone.Phone phone, string number)
+        {
+            phone.Do("type lbPhoneNumber " + number);
+            phone.Do("tap imgAcceptConditionRect");
+            phone.Do("tap btnRegister");
+        }
+
         public void Dispose()
         {
             Server.Stop();
