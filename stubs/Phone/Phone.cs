@@ -227,20 +227,20 @@ namespace SelriVio.Phone
             return IsClosed ? "[the app is closed]" : Screen();
         }
 
+        /// <summary>
+        /// The back key: App.BackButtonPressed first, then the page's own handling; when neither
+        /// takes it, the platform closes the app.
+        /// </summary>
         void Back()
         {
-            bool done = false, result = false;
-            Run(async () => { result = await App.BackButtonPressed(); done = true; });
-            if (done && !result)
+            Run(async () =>
             {
-                bool byPage = false;
-                Run(() => byPage = Application.Current.MainPage.SendBackButtonPressed());
-                if (!byPage)
+                if (!await App.BackButtonPressed() && !Application.Current.MainPage.SendBackButtonPressed())
                 {
                     Print("[the app is closed]");
                     IsClosed = true;
                 }
-            }
+            });
         }
 
         void Answer(string text)
