@@ -86,6 +86,7 @@ namespace SelriVio.Phone
             Run(() =>
             {
                 Device.PlatformServices = new PhonePlatform(loop, Print);
+                Ticker.SetDefault(new PhonePlatform.PhoneTicker(loop));
                 Device.Info = new PhoneDeviceInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.RegisterSingleton<IAPIHelper>(services);
@@ -142,7 +143,7 @@ namespace SelriVio.Phone
             }
         }
 
-        void WaitIdle()
+        void WaitIdle(int quietMilliseconds = 500)
         {
             var watch = Stopwatch.StartNew();
             int quiet = 0;
@@ -150,7 +151,7 @@ namespace SelriVio.Phone
             {
                 Thread.Sleep(25);
                 quiet = loop.Idle && HttpWatcher.InFlight == 0 ? quiet + 25 : 0;
-                if (quiet >= 500)
+                if (quiet >= quietMilliseconds)
                     return;
             }
         }
@@ -206,7 +207,17 @@ namespace SelriVio.Phone
                 {
                     case "tap": Run(() => Tap(Find(line.Trim().Substring(4).Trim()))); break;
                     case "hold": Run(() => Find<LongPressImage>(name).OnLongPress()); break;
-                    case "type": Run(() => Type(Find(name), rest ?? "")); break;
+                    case "type":
+                        Element field = null;
+                        Run(() => Type(field = Find(name), rest ?? ""));
+                        if (field is InputView input)
+                            foreach (var c in rest ?? "")
+                            {
+                                loop.Invoke(() => input.Text += c).Wait();
+                                WaitIdle(100);
+                            }
+                        Run(() => { });
+                        break;
                     case "pick": Run(() => Find<Picker>(name).SelectedIndex = int.Parse(rest)); break;
                     case "toggle": Run(() => { var s = Find<Switch>(name); s.IsToggled = !s.IsToggled; }); break;
                     case "select": Run(() => Select(Find(name), int.Parse(rest))); break;
@@ -274,9 +285,15 @@ namespace SelriVio.Phone
             throw new InvalidOperationException("nothing happens on a tap there");
         }
 
+        static readonly FieldInfo IsFocusedKey = typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+
+        /// <summary>
+        /// As a keyboard does: the field gets the focus and is cleared, then (in Do) takes the
+        /// text one key at a time. A time picker or date picker takes the value its dialog gives.
+        /// </summary>
         static void Type(Element element, string text)
         {
-            switch (element)
+            switch (Descendants(element).OfType<CustomTimePicker>().FirstOrDefault() ?? element)
             {
                 case CustomTimePicker picker:
                     var time = TimeSpan.Parse(text, CultureInfo.InvariantCulture);
@@ -287,7 +304,8 @@ namespace SelriVio.Phone
                     picker.OnNativeValueChanged(DateTime.Parse(text, CultureInfo.InvariantCulture));
                     return;
                 case InputView input:
-                    input.Text = text;
+                    ((IVisualElementController)input).SetValueFromRenderer((BindablePropertyKey)IsFocusedKey.GetValue(null), true);
+                    input.Text = "";
                     return;
             }
             throw new InvalidOperationException("nothing to type in there");

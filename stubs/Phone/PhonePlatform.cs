@@ -206,7 +206,7 @@ namespace SelriVio.Phone
             return new SizeRequest(new Size(Math.Min(widthConstraint, 100), Math.Min(heightConstraint, 20)));
         }
 
-        class PhoneTicker : Ticker
+        internal class PhoneTicker : Ticker
         {
             readonly MainLoop loop;
             Timer timer;

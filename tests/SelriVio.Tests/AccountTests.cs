@@ -22,7 +22,7 @@ namespace SelriVio.Tests
         {
             using var phone = app.Start();
             app.Until(phone, "entry lbPhoneNumber \"+7 (\"");
-            EnterNumber(phone, "79990000101");
+            EnterNumber(phone, "9990000101");
             app.Until(phone, "entry tbName");
             phone.Do("type tbName Anna");
             phone.Do("type tbSurname Smirnova");
@@ -44,7 +44,7 @@ namespace SelriVio.Tests
         {
             using var phone = app.Start();
             app.Until(phone, "entry lbPhoneNumber \"+7 (\"");
-            EnterNumber(phone, "79990000001");
+            EnterNumber(phone, "9990000001");
             app.Until(phone, "== AutorizationPage");
             foreach (var key in "1235")
                 phone.Do("tap Btn" + key);
@@ -85,7 +85,7 @@ namespace SelriVio.Tests
         {
             using var phone = app.Start();
             app.Until(phone, "entry lbPhoneNumber \"+7 (\"");
-            EnterNumber(phone, "79990000001");
+            EnterNumber(phone, "9990000001");
             app.Until(phone, "== AutorizationPage");
             phone.Do("tap lbPasswordRecovery");
             app.Until(phone, "alert: Information | Your PIN has been sent by e-mail");
@@ -119,7 +119,7 @@ namespace SelriVio.Tests
             using (var phone = app.Start())
             {
                 app.Until(phone, "entry lbPhoneNumber \"+7 (\"");
-                EnterNumber(phone, "79990000001");
+                EnterNumber(phone, "9990000001");
                 app.Until(phone, "== AutorizationPage");
                 phone.Do("tap lbPhoneNumber");
                 phone.Do("tap lbChangeUser");
@@ -134,7 +134,7 @@ namespace SelriVio.Tests
         public void A7_OrganisationSignsInWithCarNumber()
         {
             using var phone = app.Start();
-            app.Until(phone, "switch typeSw off");
+            app.Until(phone, "entry lbPhoneNumber \"+7 (\"");
             phone.Do("toggle typeSw");
             phone.Do("type lbCarNumber A777AA77");
             phone.Do("tap btnRegister");
@@ -190,7 +190,7 @@ namespace SelriVio.Tests
             phone.Do("tap btnOk");
             app.Until(phone, "alert:  | Test mode is on");
             phone.Do("answer OK");
-            EnterNumber(phone, "79990000001");
+            EnterNumber(phone, "9990000001");
             app.Until(phone, "alert: Request | " + app.Server.BaseUrl + "/api/apiClient.php?vCMD=CheckUser");
         }
     }

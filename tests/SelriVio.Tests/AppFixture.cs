@@ -59,6 +59,7 @@ namespace SelriVio.Tests
             MFService.ReqLog.Clear();
             dataDir = dataDir ?? Path.Combine(root, Guid.NewGuid().ToString("N"));
             var phone = new Phone.Phone(dataDir, Server.BaseUrl);
+            Server.OrderStep = TimeSpan.FromHours(1);
             var fresh = new AppState();
             foreach (var p in typeof(AppState).GetProperties())
                 p.SetValue(Settings.AppState, p.GetValue(fresh));
@@ -84,7 +85,7 @@ namespace SelriVio.Tests
         /// <summary>
         /// A new install signed in as the data file's user (+7 999 000-00-01, PIN 1234), on the map.
         /// </summary>
-        public Phone.Phone SignedIn(string number = "79990000001", string pin = "1234")
+        public Phone.Phone SignedIn(string number = "9990000001", string pin = "1234")
         {
             var phone = Start();
             Until(phone, "entry lbPhoneNumber \"+7 (\"");
@@ -92,8 +93,36 @@ namespace SelriVio.Tests
             Until(phone, "== AutorizationPage");
             foreach (var digit in pin)
                 phone.Do("tap Btn" + digit);
-            Until(phone, "== MapPage");
+            Until(phone, "map Map at 55.7558,37.6173, 2 areas");
             return phone;
+        }
+
+        /// <summary>
+        /// From the map: fill button, 20 litres, the default window, checkout.
+        /// </summary>
+        public void ToCheckout(Phone.Phone phone)
+        {
+            phone.Do("tap btnFill");
+            Until(phone, "entry lbFuelVolume");
+            phone.Do("type lbFuelVolume 20");
+            phone.Do("tap btnAction");
+            Until(phone, "== NavigationPage: Delivery window");
+            phone.Do("tap btnConfirm");
+            Until(phone, "== NavigationPage: Payment");
+        }
+
+        /// <summary>
+        /// From the map: an order of 20 litres paid in cash on delivery, then back to the map.
+        /// </summary>
+        public void PlaceCashOrder(Phone.Phone phone)
+        {
+            ToCheckout(phone);
+            phone.Do("tap lbPayByCashLater");
+            phone.Do("tap btnPay");
+            phone.Do("answer Yes");
+            Until(phone, "== NavigationPage: Order placed");
+            phone.Do("tap btnBack");
+            Until(phone, "== MapPage");
         }
 
         public static void EnterNumber(Phone.Phone phone, string number)

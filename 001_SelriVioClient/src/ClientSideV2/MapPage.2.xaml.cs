@@ -381,6 +381,7 @@ namespace SelriVio.Client.ClientSideV2
 
                 if (pg != null)
                 {
+                    AddBoosterPin();
                     Map.RefreshMapItems();
                     Map.RefreshAreas();
                     if (pg.CurrentOrdersView != null)
@@ -439,13 +440,13 @@ namespace SelriVio.Client.ClientSideV2
                         }
                     });
 
-                    // If the server returns no data, polygons stays null and the map's areas are
-                    // set to null.
+                    // If the server returns no data, polygons stays null and, when areas are
+                    // shown, the map's areas are set to null.
                     CustomAreas = polygons;
-                    Map.CustomAreas = CustomAreas;
 
                     if (Settings.ShowMapAreas)
                     {
+                        Map.CustomAreas = CustomAreas;
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             Map.RefreshAreas();

@@ -666,9 +666,9 @@ namespace SelriVio.Client.ClientSideV2
                 if (lbStartDate.Opacity != 1)
                 {
                     DateTime StartDateT = new DateTime(StartDate.Value.Year, StartDate.Value.Month, StartDate.Value.Day, StartTime?.Hour ?? 0, StartTime?.Minute ?? 0, StartTime?.Second ?? 0);
-                    // The tapped number is put into EndDate's year and month, not the shown month.
-                    // CurrentDate is used only when EndDate is stored below.
-                    DateTime EndDateT = new DateTime(EndDate.Value.Year, EndDate.Value.Month, Convert.ToInt32(day.DayNumber.Text),
+                    // The tapped number is put into the shown month, as when EndDate is stored
+                    // below.
+                    DateTime EndDateT = new DateTime(CurrentDate.Year, CurrentDate.Month, Convert.ToInt32(day.DayNumber.Text),
                                                                                                                 EndTime?.Hour ?? 0, EndTime?.Minute ?? 0,
                                                                                                                 EndTime?.Second ?? 0);
                     // A tap on an earlier day of a different day number is ignored. A tap on the

@@ -14,7 +14,7 @@ namespace SelriVio.Client.ClientSideV2.Popups
         {
             // A missing courier leaves phNr null, which the length check below catches together
             // with empty and short numbers.
-            var phNr = OrderView.Order.Booster?.PhoneNumber.ToString();
+            var phNr = OrderView.Order.BoosterPhone ?? OrderView.Order.Booster?.PhoneNumber.ToString();
             if (string.IsNullOrEmpty(phNr) || phNr.Length < 11)
             {
                 await Application.Current.MainPage.DisplayAlert("dialog-error".Translate(), "order-emptyphonenumber".Translate(),
