@@ -143,7 +143,11 @@ namespace SelriVio.Phone
             }
         }
 
-        void WaitIdle(int quietMilliseconds = 500)
+        /// <summary>
+        /// Idle: nothing queued on the main thread and no request in flight for a second, longer
+        /// than the app's own short pauses.
+        /// </summary>
+        void WaitIdle(int quietMilliseconds = 1000)
         {
             var watch = Stopwatch.StartNew();
             int quiet = 0;
@@ -264,6 +268,9 @@ namespace SelriVio.Phone
 
         static void Tap(Element element)
         {
+            for (var e = element; e != null; e = e.Parent)
+                if (e is VisualElement ve && !ve.IsEnabled)
+                    throw new InvalidOperationException("it is disabled");
             switch (element)
             {
                 case Button button:
@@ -442,7 +449,7 @@ namespace SelriVio.Phone
                     text.AppendLine($"  switch {label}{(s.IsToggled ? "on" : "off")}");
                     break;
                 case WebView w:
-                    text.AppendLine($"  web view {label}{(w.Source as UrlWebViewSource)?.Url}");
+                    text.AppendLine($"  web view {label}{(w.Source as UrlWebViewSource)?.Url ?? (w as SelriVio.Client.ExtendedControls.HybridWebView)?.Uri}");
                     break;
                 case CustomTimePicker tp:
                     text.AppendLine($"  time {label}{tp.Time}");

@@ -152,12 +152,12 @@ namespace SelriVio.Client.ClientSideV2
                         return;
                     }
                     // "pending" means the provider has not decided yet, so polling continues once
-                    // a second; any other status ends polling, and only "waiting_for_capture"
-                    // counts as success here.
+                    // a second; any other status ends polling, and a paid payment or
+                    // "waiting_for_capture" counts as success here.
                     if (check.Result && _order.YKStatus != "pending")
                     {
                         _paymentChecking = false;
-                        if (_order.YKStatus == "waiting_for_capture")
+                        if (_order.YKPaid || _order.YKStatus == "waiting_for_capture")
                         {
                             // The loop runs on a pool thread, so page changes and alerts are
                             // marshalled to the UI thread.
