@@ -209,8 +209,8 @@ namespace SelriVio.Phone
             {
                 switch (verb)
                 {
-                    case "tap": Run(() => Tap(Find(line.Trim().Substring(4).Trim()))); break;
-                    case "hold": Run(() => Find<LongPressImage>(name).OnLongPress()); break;
+                    case "tap": Run(() => Tap(FindChild(line.Trim().Substring(4).Trim()))); break;
+                    case "hold": Run(() => Descendants(FindChild(line.Trim().Substring(5).Trim())).OfType<LongPressImage>().First().OnLongPress()); break;
                     case "type":
                         Element field = null;
                         Run(() => Type(field = Find(name), rest ?? ""));
@@ -464,8 +464,8 @@ namespace SelriVio.Phone
                     text.AppendLine($"  map {label}at {map.CurrentRegion?.Latitude.ToString(CultureInfo.InvariantCulture)},{map.CurrentRegion?.Longitude.ToString(CultureInfo.InvariantCulture)}"
                         + $", {map.CustomAreas?.Count ?? 0} areas, pins: " + string.Join("; ", map.CustomPins.Select(p => $"{p.Caption} {p.Details} ({p.Location.Latitude.ToString(CultureInfo.InvariantCulture)},{p.Location.Longitude.ToString(CultureInfo.InvariantCulture)})")));
                     break;
-                case Image img when name != null && img.Source != null:
-                    text.AppendLine($"  image {name} " + ((img.Source as FileImageSource)?.File ?? (img.Source != null ? "(picture)" : "")));
+                case Image img when (name != null || img is LongPressImage) && img.Source != null:
+                    text.AppendLine($"  image {name ?? "-"} " + ((img.Source as FileImageSource)?.File ?? "(picture)"));
                     break;
             }
             foreach (var child in Children(e))
@@ -495,6 +495,17 @@ namespace SelriVio.Phone
             return FindNow(nameOrText) ?? throw new InvalidOperationException("no " + nameOrText + " on the screen");
         }
 
+        /// <summary>
+        /// NAME, TEXT, or "NAME INDEX": the INDEX-th child of the layout named NAME.
+        /// </summary>
+        Element FindChild(string target)
+        {
+            var parts = target.Split(' ');
+            if (parts.Length == 2 && int.TryParse(parts[1], out var index) && FindNow(parts[0]) is Layout<View> layout)
+                return layout.Children[index];
+            return Find(target);
+        }
+
         T Find<T>(string name) where T : Element
         {
             var e = Find(name);
@@ -518,7 +529,7 @@ namespace SelriVio.Phone
                 CollectNames(r, names);
             var visible = roots.SelectMany(Visible).ToList();
             return visible.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == nameOrText)
-                ?? visible.FirstOrDefault(e => (e as Button)?.Text == nameOrText || (e as Label)?.Text == nameOrText);
+                ?? visible.FirstOrDefault(e => (e as Button)?.Text == nameOrText || (e as Label)?.Text == nameOrText || ((e as Image)?.Source as FileImageSource)?.File == nameOrText);
         }
 
         static IEnumerable<Element> Visible(Element e)

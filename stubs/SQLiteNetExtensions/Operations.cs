@@ -151,6 +151,14 @@ namespace SQLiteNetExtensions.Extensions
                     else if (childKey.GetValue(child) != null)
                         conn.Update(child);
                 }
+                if (inverse == null)
+                    continue;
+                // Rows that pointed at the parent and are no longer among its children are let go.
+                var keys = children.Cast<object>().Where(c => c != null).Select(c => childKey.GetValue(c)).Where(k => k != null).ToList();
+                var mapping = conn.GetMapping(childType);
+                conn.Execute($"update \"{mapping.TableName}\" set \"{inverse.Name}\" = null where \"{inverse.Name}\" = ?"
+                    + (keys.Count == 0 ? "" : $" and \"{mapping.PK.Name}\" not in ({string.Join(",", keys.Select(_ => "?"))})"),
+                    new[] { id }.Concat(keys).ToArray());
             }
         }
     }

@@ -21,7 +21,7 @@ namespace SelriVio.Tests
         public void A1_RegisterPrivateAccountKeepsThePin()
         {
             using var phone = app.Start();
-            app.Until(phone, "entry lbPhoneNumber \"+7 (\"");
+            app.Until(phone, "label lbIsOrg \"Organisation\"");
             EnterNumber(phone, "9990000101");
             app.Until(phone, "entry tbName");
             phone.Do("type tbName Anna");
@@ -43,7 +43,7 @@ namespace SelriVio.Tests
         public void A2_SignInLoadsTheUserAndCar_AndAWrongPinIsRefused()
         {
             using var phone = app.Start();
-            app.Until(phone, "entry lbPhoneNumber \"+7 (\"");
+            app.Until(phone, "label lbIsOrg \"Organisation\"");
             EnterNumber(phone, "9990000001");
             app.Until(phone, "== AutorizationPage");
             foreach (var key in "1235")
@@ -84,7 +84,7 @@ namespace SelriVio.Tests
         public void A4_ForgotPinSendsItByEmail()
         {
             using var phone = app.Start();
-            app.Until(phone, "entry lbPhoneNumber \"+7 (\"");
+            app.Until(phone, "label lbIsOrg \"Organisation\"");
             EnterNumber(phone, "9990000001");
             app.Until(phone, "== AutorizationPage");
             phone.Do("tap lbPasswordRecovery");
@@ -118,7 +118,7 @@ namespace SelriVio.Tests
             string dataDir;
             using (var phone = app.Start())
             {
-                app.Until(phone, "entry lbPhoneNumber \"+7 (\"");
+                app.Until(phone, "label lbIsOrg \"Organisation\"");
                 EnterNumber(phone, "9990000001");
                 app.Until(phone, "== AutorizationPage");
                 phone.Do("tap lbPhoneNumber");
@@ -134,7 +134,7 @@ namespace SelriVio.Tests
         public void A7_OrganisationSignsInWithCarNumber()
         {
             using var phone = app.Start();
-            app.Until(phone, "entry lbPhoneNumber \"+7 (\"");
+            app.Until(phone, "label lbIsOrg \"Organisation\"");
             phone.Do("toggle typeSw");
             phone.Do("type lbCarNumber A777AA77");
             phone.Do("tap btnRegister");
@@ -150,7 +150,7 @@ namespace SelriVio.Tests
         public void A8_LanguageAndCountryChangeTextsCultureAndMask()
         {
             using var phone = app.Start();
-            app.Until(phone, "entry lbPhoneNumber \"+7 (\"");
+            app.Until(phone, "label lbIsOrg \"Organisation\"");
             phone.Do("pick pkrCountry 1");
             app.Until(phone, "entry lbPhoneNumber \"+373 (\"");
             phone.Do("pick pkrLanguage 1");

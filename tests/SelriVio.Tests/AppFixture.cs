@@ -88,7 +88,7 @@ namespace SelriVio.Tests
         public Phone.Phone SignedIn(string number = "9990000001", string pin = "1234")
         {
             var phone = Start();
-            Until(phone, "entry lbPhoneNumber \"+7 (\"");
+            Until(phone, "label lbIsOrg \"Organisation\"");
             EnterNumber(phone, number);
             Until(phone, "== AutorizationPage");
             foreach (var digit in pin)
