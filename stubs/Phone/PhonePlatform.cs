@@ -211,10 +211,16 @@ namespace SelriVio.Phone
             readonly MainLoop loop;
             Timer timer;
 
+            /// <summary>
+            /// The screen is text, so animations are switched off, as a phone's setting does:
+            /// each one ends at once.
+            /// </summary>
             public PhoneTicker(MainLoop loop)
             {
                 this.loop = loop;
             }
+
+            public override bool SystemEnabled => false;
 
             protected override void EnableTimer()
             {

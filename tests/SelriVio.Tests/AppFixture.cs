@@ -54,6 +54,8 @@ namespace SelriVio.Tests
         /// </summary>
         public Phone.Phone Start(string dataDir = null)
         {
+            // The last phone's background work (outside its main thread) ends before the reset.
+            System.Threading.Thread.Sleep(1000);
             foreach (var (field, value) in initial)
                 field.SetValue(null, Copy(value));
             MFService.ReqLog.Clear();
