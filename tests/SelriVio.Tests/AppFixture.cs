@@ -37,7 +37,7 @@ namespace SelriVio.Tests
             Server.Start();
             initial = AppAssemblies.SelectMany(a => a.GetTypes()).Where(t => !t.IsGenericTypeDefinition)
                 .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                .Where(f => !f.IsLiteral && !f.IsInitOnly && !f.Name.Contains("BackingField") || f.Name.Contains("BackingField") && !f.IsInitOnly)
+                .Where(f => !f.IsLiteral && (!f.IsInitOnly || typeof(IList).IsAssignableFrom(f.FieldType)))
                 .Select(f => (f, Copy(f.GetValue(null)))).ToList();
         }
 
@@ -57,8 +57,14 @@ namespace SelriVio.Tests
             // The last phone's background work (outside its main thread) ends before the reset.
             System.Threading.Thread.Sleep(1000);
             foreach (var (field, value) in initial)
-                field.SetValue(null, Copy(value));
-            MFService.ReqLog.Clear();
+                if (!field.IsInitOnly)
+                    field.SetValue(null, Copy(value));
+                else if (field.GetValue(null) is IList list)
+                {
+                    list.Clear();
+                    foreach (var item in (IList)value)
+                        list.Add(item);
+                }
             dataDir = dataDir ?? Path.Combine(root, Guid.NewGuid().ToString("N"));
             var phone = new Phone.Phone(dataDir, Server.BaseUrl);
             Server.OrderStep = TimeSpan.FromHours(1);
