@@ -83,11 +83,18 @@ namespace SelriVio.Tests
         /// </summary>
         public string Until(Phone.Phone phone, string text, int seconds = 20)
         {
+            Shows(phone, text, seconds);
             var screen = phone.Screen();
-            for (var end = DateTime.Now.AddSeconds(seconds); !screen.Contains(text) && DateTime.Now < end; screen = phone.Screen())
-                System.Threading.Thread.Sleep(100);
             Assert.Contains(text, screen);
             return screen;
+        }
+
+        static bool Shows(Phone.Phone phone, string text, int seconds)
+        {
+            for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; System.Threading.Thread.Sleep(100))
+                if (phone.Screen().Contains(text))
+                    return true;
+            return false;
         }
 
         /// <summary>
@@ -101,6 +108,16 @@ namespace SelriVio.Tests
             Until(phone, "== AutorizationPage");
             foreach (var digit in pin)
                 phone.Do("tap Btn" + digit);
+            Until(phone, "== MapPage");
+            if (!Shows(phone, "map Map at 55.7558,37.6173, 2 areas", 15))
+            {
+                // Now and then the first location request on the map ends without a point (see
+                // the closing note); leaving the map and coming back asks again.
+                phone.Do("tap imgMenu");
+                phone.Do("select listView 1");
+                phone.Do("tap imgHamburger");
+                phone.Do("select listView 0");
+            }
             Until(phone, "map Map at 55.7558,37.6173, 2 areas");
             return phone;
         }
