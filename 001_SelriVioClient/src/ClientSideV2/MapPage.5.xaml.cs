@@ -27,7 +27,7 @@ namespace SelriVio.Client.ClientSideV2
             {
                 // ToList works on a snapshot, so the collection can change while it is being
                 // iterated.
-                foreach (Order o in MFData.ActiveClient.Orders.ToList())
+                foreach (Order o in MFData.ActiveClient.Orders?.ToList() ?? Enumerable.Empty<Order>())
                 {
                     // Only positive coordinates count as a known position; zero or negative values
                     // are treated as unset and get no pin.

@@ -189,7 +189,6 @@ namespace SelriVio.Client.ClientSideV2
                     {
                         pkrCountry.PickerControl.Items.Add(MFService.CountrySettings[i].countryName);
                     }
-                    pkrCountry.PickerControl.SelectedIndexChanged += PickerCountry_SelectedIndexChanged;
                     // Keep the country the user had picked across a language change. Clamp the
                     // index to 0 if it falls outside the new list; for example, with 3 countries a
                     // stale index of 5 becomes 0.
@@ -198,6 +197,7 @@ namespace SelriVio.Client.ClientSideV2
                         cnt = 0;
                     }
                     pkrCountry.PickerControl.SelectedIndex = cnt;
+                    pkrCountry.PickerControl.SelectedIndexChanged += PickerCountry_SelectedIndexChanged;
                     MFData.CurrentCountrySetting = MFService.CountrySettings[cnt];
                 }                
 
