@@ -1,5 +1,4 @@
 using SQLiteNetExtensions.Attributes;
-using System;
 
 namespace SelriVio.Core
 {
@@ -7,13 +6,10 @@ namespace SelriVio.Core
     {
         [ForeignKey(typeof(Order))]
         public int OrderId { get; set; }
-        public DateTime Date { get; set; }
-        public string Text { get; set; }
     }
 
     public class PayOnlineDeclined : Entity
     {
-        public long? OrderServiceId { get; set; }
     }
 
     public class PayOnlineResponse

@@ -8,11 +8,9 @@ namespace SQLiteNetExtensions.Attributes
     [Flags]
     public enum CascadeOperation
     {
-        None = 0,
         CascadeRead = 1,
         CascadeInsert = 2,
-        CascadeDelete = 4,
-        All = CascadeRead | CascadeInsert | CascadeDelete
+        All = CascadeRead | CascadeInsert
     }
 
     [AttributeUsage(AttributeTargets.Property)]

@@ -92,25 +92,24 @@ namespace SQLiteNetExtensions.Extensions
 
     public static class WriteOperations
     {
-        public static void InsertOrReplaceWithChildren(this SQLiteConnection conn, object element, bool recursive = false)
+        public static void InsertOrReplaceWithChildren(this SQLiteConnection conn, object element)
         {
-            Save(conn, element, recursive, new HashSet<object>());
+            Save(conn, element);
         }
 
-        public static void InsertOrReplaceAllWithChildren(this SQLiteConnection conn, IEnumerable elements, bool recursive = false)
+        public static void InsertOrReplaceAllWithChildren(this SQLiteConnection conn, IEnumerable elements)
         {
-            var saved = new HashSet<object>();
             foreach (var element in elements)
-                Save(conn, element, recursive, saved);
+                Save(conn, element);
         }
 
         /// <summary>
         /// Foreign keys follow the related objects; children of a one-to-many get the parent's
-        /// key. Related objects are themselves written only when recursive and cascading inserts.
+        /// key. Related objects are not written themselves.
         /// </summary>
-        static void Save(SQLiteConnection conn, object element, bool recursive, HashSet<object> saved)
+        static void Save(SQLiteConnection conn, object element)
         {
-            if (element == null || !saved.Add(element))
+            if (element == null)
                 return;
 
             var type = element.GetType();
@@ -121,8 +120,6 @@ namespace SQLiteNetExtensions.Extensions
             foreach (var r in relations.Where(x => x.Relation is ManyToOneAttribute))
             {
                 var related = r.Property.GetValue(element);
-                if (related != null && recursive && r.Relation.CascadeOperations.HasFlag(CascadeOperation.CascadeInsert))
-                    Save(conn, related, true, saved);
                 var foreignKey = Relations.ForeignKey(type, r.Property.PropertyType);
                 if (foreignKey != null)
                 {
@@ -146,9 +143,7 @@ namespace SQLiteNetExtensions.Extensions
                     if (child == null)
                         continue;
                     inverse?.SetValue(child, Convert.ChangeType(id, inverse.PropertyType));
-                    if (recursive && r.Relation.CascadeOperations.HasFlag(CascadeOperation.CascadeInsert))
-                        Save(conn, child, true, saved);
-                    else if (childKey.GetValue(child) != null)
+                    if (childKey.GetValue(child) != null)
                         conn.Update(child);
                 }
                 if (inverse == null)

@@ -8,9 +8,7 @@ namespace Xamarin.Forms.Maps
 {
     public enum MapType
     {
-        Street,
-        Satellite,
-        Hybrid
+        Street
     }
 
     public struct Position
@@ -29,14 +27,7 @@ namespace Xamarin.Forms.Maps
     {
         public MapSpan(Position center, double latitudeDegrees, double longitudeDegrees)
         {
-            Center = center;
-            LatitudeDegrees = latitudeDegrees;
-            LongitudeDegrees = longitudeDegrees;
         }
-
-        public Position Center { get; }
-        public double LatitudeDegrees { get; }
-        public double LongitudeDegrees { get; }
     }
 
     public class Map : View
@@ -47,10 +38,8 @@ namespace Xamarin.Forms.Maps
 
         public Map(MapSpan region)
         {
-            VisibleRegion = region;
         }
 
-        public MapSpan VisibleRegion { get; private set; }
         public bool IsShowingUser { get; set; }
         public MapType MapType { get; set; }
     }
