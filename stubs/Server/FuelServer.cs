@@ -1,8 +1,9 @@
 // Stand-in for the servers the app calls: the fuel-service API (client and organisation URLs),
 // Google Places autocomplete and Geocoding, and Yandex Kassa payments. Users, sessions (by
-// cookie), orders and payments live in memory; languages, texts, prices, areas, drivers and the
-// rest come from data.json beside it. Yandex Kassa is billing: every payment answers unpaid unless
-// a test's own call to MarkPaid says otherwise.
+// cookie), orders and payments live in memory, and all but the sessions are kept in a state file
+// when one is given; languages, texts, prices, areas, drivers and the rest come from data.json
+// beside it. Yandex Kassa is billing: every payment answers unpaid unless a test's own call to
+// MarkPaid says otherwise.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using System.Web;
@@ -52,6 +54,19 @@ namespace SelriVio.Server
             public string Id, Key, MethodId, ReturnUrl, Amount;
         }
 
+        /// <summary>
+        /// What the server keeps from the requests across its starts.
+        /// </summary>
+        class State
+        {
+            public List<User> Users;
+            public List<Order> Orders;
+            public List<Payment> Payments;
+            public int NextOrderId;
+        }
+
+        static readonly JsonSerializerOptions StateFormat = new JsonSerializerOptions { IncludeFields = true };
+
         readonly HttpListener listener = new HttpListener();
         readonly JsonObject data;
         readonly object sync = new object();
@@ -60,20 +75,31 @@ namespace SelriVio.Server
         readonly List<Order> orders = new List<Order>();
         readonly List<Payment> payments = new List<Payment>();
         readonly HashSet<string> paidPayments = new HashSet<string>();
+        readonly string stateFile;
         int nextOrderId = 100;
 
-        public FuelServer(int port, string dataFile = null)
+        /// <summary>
+        /// With a state file, starts from what it holds (when it exists) and keeps every change in it.
+        /// </summary>
+        public FuelServer(int port, string dataFile = null, string stateFile = null)
         {
             BaseUrl = "http://127.0.0.1:" + port;
             data = JsonNode.Parse(File.ReadAllText(dataFile ?? Path.Combine(AppContext.BaseDirectory, "data.json"))).AsObject();
             OrderStep = TimeSpan.FromSeconds((double)data["orderStepSeconds"]);
-            foreach (JsonObject u in data["users"].AsArray())
-                users.Add(new User
-                {
-                    Id = (int)u["id"], Phone = (string)u["phone"], FirstName = (string)u["firstName"], LastName = (string)u["lastName"],
-                    Email = (string)u["email"], Pin = (string)u["pin"], AllowMessages = (bool)u["allowMessages"], Discount = (int)u["discount"],
-                    Car = (JsonObject)u["car"]?.DeepClone()
-                });
+            this.stateFile = stateFile;
+            if (File.Exists(stateFile))
+            {
+                var state = JsonSerializer.Deserialize<State>(File.ReadAllText(stateFile), StateFormat);
+                (users, orders, payments, nextOrderId) = (state.Users, state.Orders, state.Payments, state.NextOrderId);
+            }
+            else
+                foreach (JsonObject u in data["users"].AsArray())
+                    users.Add(new User
+                    {
+                        Id = (int)u["id"], Phone = (string)u["phone"], FirstName = (string)u["firstName"], LastName = (string)u["lastName"],
+                        Email = (string)u["email"], Pin = (string)u["pin"], AllowMessages = (bool)u["allowMessages"], Discount = (int)u["discount"],
+                        Car = (JsonObject)u["car"]?.DeepClone()
+                    });
             listener.Prefixes.Add(BaseUrl + "/");
         }
 
@@ -138,7 +164,7 @@ namespace SelriVio.Server
                     else if (path.EndsWith("/place/autocomplete/json"))
                         body = Places(query["input"] ?? "");
                     else if (path.EndsWith("/geocode/json"))
-                        body = Geocode(query["place_id"]);
+                        body = Geocode(query["place_id"], query["latlng"]);
                     else if (path.Contains("/v3/confirm/"))
                     {
                         var p = payments.FirstOrDefault(x => x.Id == path.Substring(path.LastIndexOf('/') + 1));
@@ -153,6 +179,8 @@ namespace SelriVio.Server
                         status = 404;
                         body = "{}";
                     }
+                    if (stateFile != null)
+                        File.WriteAllText(stateFile, JsonSerializer.Serialize(new State { Users = users, Orders = orders, Payments = payments, NextOrderId = nextOrderId }, StateFormat));
                 }
             }
             catch (Exception ex)
@@ -213,7 +241,7 @@ namespace SelriVio.Server
             {
                 case "getLangs": return data["languages"].DeepClone();
                 case "getCountryPhoneMask": return data["countries"].DeepClone();
-                case "getLangKeys": return data["texts"].DeepClone();
+                case "getLangKeys": return (data["texts"][q["Lang"] ?? "en"] ?? data["texts"]["en"]).DeepClone();
                 case "getLangColors": return data["colors"].DeepClone();
                 case "getOrderStatuses": return data["statuses"].DeepClone();
                 case "getAbout": return data["about"].DeepClone();
@@ -456,6 +484,9 @@ namespace SelriVio.Server
                 o.Completed = DateTime.Now;
         }
 
+        /// <summary>
+        /// The driver arrives when the order is delivered, three steps after it was made.
+        /// </summary>
         JsonObject OrderRow(Order o)
         {
             Advance(o);
@@ -468,7 +499,7 @@ namespace SelriVio.Server
                 ["Address"] = o.Address, ["orderComment"] = o.Comment, ["orderCurrency"] = o.Region?["currency"]?.DeepClone(), ["orderVolumeItem"] = o.Region?["volumeItem"]?.DeepClone(),
                 ["iscash"] = o.IsCash.ToString(), ["NIC_ID_BOOSTER"] = d == null ? 0 : d["id"].DeepClone(), ["BOOSTER_FIO"] = d?["name"]?.DeepClone(),
                 ["BOOSTER_PHONE"] = d?["phone"]?.DeepClone(), ["BOOSTER_LAT"] = d == null ? 0 : d["lat"].DeepClone(), ["BOOSTER_LNG"] = d == null ? 0 : d["lng"].DeepClone(),
-                ["BOOSTER_TIME_ARRIVAL"] = d == null || o.Status == 3 ? 0 : 900, ["BOOSTER_LAST_TIME_UPDATE"] = DateTime.Now.ToString(DateFormat)
+                ["BOOSTER_TIME_ARRIVAL"] = d == null || o.Status == 3 ? 0 : (int)(o.Created + 3 * OrderStep - DateTime.Now).TotalSeconds, ["BOOSTER_LAST_TIME_UPDATE"] = DateTime.Now.ToString(DateFormat)
             };
         }
 
@@ -512,21 +543,35 @@ namespace SelriVio.Server
         string Places(string input)
         {
             var found = data["addresses"].AsArray()
-                .Where(a => ((string)a["main_text"] + ", " + (string)a["secondary_text"]).IndexOf(input, StringComparison.OrdinalIgnoreCase) >= 0)
+                .Where(a => Description(a).IndexOf(input, StringComparison.OrdinalIgnoreCase) >= 0)
                 .Select(a => (JsonNode)new JsonObject
                 {
-                    ["place_id"] = a["place_id"].DeepClone(), ["description"] = (string)a["main_text"] + ", " + (string)a["secondary_text"],
+                    ["place_id"] = a["place_id"].DeepClone(), ["description"] = Description(a),
                     ["structured_formatting"] = new JsonObject { ["main_text"] = a["main_text"].DeepClone(), ["secondary_text"] = a["secondary_text"].DeepClone() }
                 });
             return new JsonObject { ["predictions"] = new JsonArray(found.ToArray()), ["status"] = "OK" }.ToJsonString();
         }
 
-        string Geocode(string placeId)
+        static string Description(JsonNode address)
         {
-            var a = data["addresses"].AsArray().FirstOrDefault(x => (string)x["place_id"] == placeId);
+            return (string)address["main_text"] + ", " + (string)address["secondary_text"];
+        }
+
+        /// <summary>
+        /// The address of a place id, or the known address nearest to a point ("lat,lng").
+        /// </summary>
+        string Geocode(string placeId, string latlng)
+        {
+            var point = latlng?.Split(',').Select(x => (double)Number(x)).ToArray();
+            var a = point == null ? data["addresses"].AsArray().FirstOrDefault(x => (string)x["place_id"] == placeId)
+                : data["addresses"].AsArray().MinBy(x => Math.Pow((double)x["lat"] - point[0], 2) + Math.Pow((double)x["lng"] - point[1], 2));
             var results = new JsonArray();
             if (a != null)
-                results.Add(new JsonObject { ["geometry"] = new JsonObject { ["location"] = new JsonObject { ["lat"] = a["lat"].DeepClone(), ["lng"] = a["lng"].DeepClone() } } });
+                results.Add(new JsonObject
+                {
+                    ["formatted_address"] = Description(a),
+                    ["geometry"] = new JsonObject { ["location"] = new JsonObject { ["lat"] = a["lat"].DeepClone(), ["lng"] = a["lng"].DeepClone() } }
+                });
             return new JsonObject { ["results"] = results, ["status"] = a == null ? "ZERO_RESULTS" : "OK" }.ToJsonString();
         }
 
