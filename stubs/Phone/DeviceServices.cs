@@ -1,13 +1,16 @@
 // Stand-in for the device services that a phone's platform head registers in DependencyService:
-// location (from SELRIVIO_LOCATION), files and the SQLite database in the phone's data folder,
-// culture, sharing, push notifications, media and analytics. Calls, sounds, shares and analytics
-// hits are printed.
+// location (from SELRIVIO_LOCATION, with its address from the Google Geocoding service), files and
+// the SQLite database in the phone's data folder, culture, sharing, push notifications, media and
+// analytics. Calls, sounds, shares and analytics hits are printed.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Net.Http;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
+using SelriVio.Client.ClientSideV2;
 using SelriVio.Client.IHelpers;
 using SelriVio.Core;
 using SelriVio.Core.APILayer;
@@ -44,8 +47,26 @@ namespace SelriVio.Phone
         public List<string> GetLocationProviders() => new List<string> { "gps" };
         public void StartRequestLocation(string provider = "") { }
         public void StopRequestLocation() { }
-        public GeoLocation GetCurrentLocation() => new GeoLocation(location.Latitude, location.Longitude);
-        public GeoLocation GetLastKnownLocation() => GetCurrentLocation();
+        public GeoLocation GetCurrentLocation() => new GeoLocation(location.Latitude, location.Longitude) { Address = AddressOf(location) };
+        public GeoLocation GetLastKnownLocation() => new GeoLocation(location.Latitude, location.Longitude);
+
+        /// <summary>
+        /// The location service's geocoder: the point's address from the Google Geocoding service
+        /// that the app calls, or none when it doesn't answer.
+        /// </summary>
+        static string AddressOf(GeoLocation point)
+        {
+            try
+            {
+                using (var client = new HttpClient())
+                    return (string)JsonNode.Parse(client.GetStringAsync(FormattableString.Invariant(
+                        $"{MapPage.MapApiHost}/maps/api/geocode/json?latlng={point.Latitude},{point.Longitude}&key={MapPage.MapApiKey}")).Result)["results"][0]["formatted_address"];
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
         public void PlayAlertSound() => print("[sound]");
         public string GetAppVersion() => "1.0.0";
         public string GetDeviceVersion() => "Android 10";

@@ -57,6 +57,12 @@ namespace SelriVio.Phone
             }
             services = new DeviceServices(dataDir, location ?? "55.7558,37.6173", Print) { Closed = () => IsClosed = true };
             loop.Crashed = ex => Print("[crash] " + ex);
+            loop.Settled = () =>
+            {
+                while (UpdateShownPages())
+                {
+                }
+            };
             HttpWatcher.Start();
         }
 
@@ -115,9 +121,32 @@ namespace SelriVio.Phone
                     AddDialog(d);
                 });
                 App = new App();
+                App.DescendantAdded += (s, e) => Render(e.Element);
+                foreach (var element in Descendants(App))
+                    Render(element);
                 App.SendStart();
             });
             return Screen();
+        }
+
+        /// <summary>
+        /// What a renderer does for a view on the screen: a scroll view scrolls where it is asked
+        /// (never below 0, as a platform clamps it) and tells that the scroll has ended.
+        /// </summary>
+        static void Render(Element element)
+        {
+            if (element is ScrollView view)
+            {
+                view.ScrollToRequested -= Scroll;
+                view.ScrollToRequested += Scroll;
+            }
+        }
+
+        static void Scroll(object sender, ScrollToRequestedEventArgs e)
+        {
+            var view = (IScrollViewController)sender;
+            view.SetScrolledPosition(Math.Max(0, e.ScrollX), Math.Max(0, e.ScrollY));
+            view.SendScrollFinished();
         }
 
         void AddDialog(Dialog dialog)
@@ -127,20 +156,12 @@ namespace SelriVio.Phone
         }
 
         /// <summary>
-        /// Runs an action on the main thread, then lets the app work until it is idle and shows
-        /// the pages that appeared, as the platform would.
+        /// Runs an action on the main thread, then lets the app work until it is idle.
         /// </summary>
         void Run(Action action)
         {
             loop.Invoke(action).Wait();
-            for (int i = 0; i < 5; i++)
-            {
-                WaitIdle();
-                bool changed = false;
-                loop.Invoke(() => changed = UpdateShownPages()).Wait();
-                if (!changed)
-                    break;
-            }
+            WaitIdle();
         }
 
         /// <summary>
@@ -244,7 +265,7 @@ namespace SelriVio.Phone
 
         /// <summary>
         /// The back key: App.BackButtonPressed first, then the page's own handling; when neither
-        /// takes it, the platform closes the app.
+        /// takes it, the platform sleeps the app and closes it.
         /// </summary>
         void Back()
         {
@@ -252,6 +273,7 @@ namespace SelriVio.Phone
             {
                 if (!await App.BackButtonPressed() && !Application.Current.MainPage.SendBackButtonPressed())
                 {
+                    App.SendSleep();
                     Print("[the app is closed]");
                     IsClosed = true;
                 }

@@ -36,6 +36,11 @@ namespace SelriVio.Phone
 
         public Action<Exception> Crashed;
 
+        /// <summary>
+        /// Runs after each piece of work, as a platform shows what it changed before the next.
+        /// </summary>
+        public Action Settled;
+
         public override void Post(SendOrPostCallback d, object state)
         {
             Enqueue(() => d(state));
@@ -96,6 +101,7 @@ namespace SelriVio.Phone
                 try
                 {
                     action();
+                    Settled?.Invoke();
                 }
                 catch (Exception ex)
                 {

@@ -20,23 +20,36 @@ namespace SelriVio.Tests
         [Fact]
         public void A1_RegisterPrivateAccountKeepsThePin()
         {
-            using var phone = app.Start();
-            app.Until(phone, "label lbIsOrg \"Organisation\"");
-            EnterNumber(phone, "9990000101");
-            app.Until(phone, "entry tbName");
-            phone.Do("type tbName Anna");
-            phone.Do("type tbSurname Smirnova");
-            phone.Do("type tbEmail anna@example");
-            Assert.Contains("button btnAccept [Accept] (dimmed)", phone.Do("tap btnAccept"));
-            phone.Do("type tbEmail anna@example.com");
-            phone.Do("tap btnAccept");
-            phone.Do("type lbPassword 1111");
-            Assert.Contains("button btnAccept [Accept] (dimmed)", phone.Do("type lbPasswordRepeat 1112"));
-            phone.Do("type lbPasswordRepeat 1111");
-            phone.Do("tap btnAccept");
-            app.Until(phone, "== MapPage");
-            Assert.Equal("1111", MFData.ActiveClient.Pass);
-            Assert.True(MFData.ActiveClient.ServiceID > 1);
+            string dataDir;
+            using (var phone = app.Start())
+            {
+                app.Until(phone, "label lbIsOrg \"Organisation\"");
+                EnterNumber(phone, "9990000101");
+                app.Until(phone, "entry tbName");
+                phone.Do("type tbName Anna");
+                phone.Do("type tbSurname Smirnova");
+                phone.Do("type tbEmail anna@example");
+                Assert.Contains("button btnAccept [Accept] (dimmed)", phone.Do("tap btnAccept"));
+                phone.Do("type tbEmail anna@example.com");
+                phone.Do("tap btnAccept");
+                phone.Do("type lbPassword 1111");
+                Assert.Contains("button btnAccept [Accept] (dimmed)", phone.Do("type lbPasswordRepeat 1112"));
+                phone.Do("type lbPasswordRepeat 1111");
+                phone.Do("tap btnAccept");
+                app.Until(phone, "== MapPage");
+                Assert.Equal("1111", MFData.ActiveClient.Pass);
+                Assert.True(MFData.ActiveClient.ServiceID > 2);
+                phone.Do("quit");
+                dataDir = app.DataDir;
+            }
+            app.RestartServer();
+            using (var phone = app.Start(dataDir))
+            {
+                app.Until(phone, "== AutorizationPage");
+                foreach (var key in "1111")
+                    phone.Do("tap Btn" + key);
+                app.Until(phone, "== MapPage");
+            }
         }
 
         [Fact]
@@ -64,7 +77,8 @@ namespace SelriVio.Tests
             string dataDir;
             using (var phone = app.SignedIn())
             {
-                phone.Do("quit");
+                phone.Do("back");
+                phone.Do("answer Yes");
                 dataDir = app.DataDir;
             }
             using (var phone = app.Start(dataDir))
@@ -153,13 +167,15 @@ namespace SelriVio.Tests
             app.Until(phone, "label lbIsOrg \"Organisation\"");
             phone.Do("pick pkrCountry 1");
             app.Until(phone, "entry lbPhoneNumber \"+373 (\"");
+            phone.Do("type lbPhoneNumber 69123456");
             phone.Do("pick pkrLanguage 1");
-            app.Until(phone, "picker pkrLanguage \"Русский\"");
+            var russian = app.Until(phone, "picker pkrLanguage \"Русский\"");
             Assert.Equal("ru", MFData.CurrentAppLang);
             Assert.Equal("ru", MFData.CurrentCulture.Name);
-            Assert.Contains("picker pkrCountry \"Moldova\"", phone.Screen());
-            MFData.Translations = null;
-            Assert.Equal("Ошибка", "dialog-error".Translate());
+            Assert.Contains("label lbPhoneNumberCaption \"Номер телефона\"", russian);
+            Assert.Contains("picker pkrCountry \"Moldova\"", russian);
+            Assert.Contains("entry lbPhoneNumber \"+373 (69) 123-456\"", russian);
+            Assert.Contains("label lbPhoneNumberCaption \"Phone number\"", phone.Do("pick pkrLanguage 0"));
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace SelriVio.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Server = new FuelServer(port);
+            Server = new FuelServer(port, stateFile: Path.Combine(root, "server-state.json"));
             Server.Start();
             initial = AppAssemblies.SelectMany(a => a.GetTypes()).Where(t => !t.IsGenericTypeDefinition)
                 .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -41,7 +41,17 @@ namespace SelriVio.Tests
                 .Select(f => (f, Copy(f.GetValue(null)))).ToList();
         }
 
-        public FuelServer Server { get; }
+        public FuelServer Server { get; private set; }
+
+        /// <summary>
+        /// The server stopped and started again on its port, from what it kept.
+        /// </summary>
+        public void RestartServer()
+        {
+            Server.Stop();
+            Server = new FuelServer(new Uri(Server.BaseUrl).Port, stateFile: Path.Combine(root, "server-state.json"));
+            Server.Start();
+        }
 
         static object Copy(object value)
         {
@@ -83,22 +93,16 @@ namespace SelriVio.Tests
         /// </summary>
         public string Until(Phone.Phone phone, string text, int seconds = 20)
         {
-            Shows(phone, text, seconds);
             var screen = phone.Screen();
+            for (var end = DateTime.Now.AddSeconds(seconds); !screen.Contains(text) && DateTime.Now < end; screen = phone.Screen())
+                System.Threading.Thread.Sleep(100);
             Assert.Contains(text, screen);
             return screen;
         }
 
-        static bool Shows(Phone.Phone phone, string text, int seconds)
-        {
-            for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; System.Threading.Thread.Sleep(100))
-                if (phone.Screen().Contains(text))
-                    return true;
-            return false;
-        }
-
         /// <summary>
-        /// A new install signed in as the data file's user (+7 999 000-00-01, PIN 1234), on the map.
+        /// A new install signed in as the data file's user (+7 999 000-00-01, PIN 1234), on the map
+        /// once it has the device's location and its address.
         /// </summary>
         public Phone.Phone SignedIn(string number = "9990000001", string pin = "1234")
         {
@@ -108,17 +112,7 @@ namespace SelriVio.Tests
             Until(phone, "== AutorizationPage");
             foreach (var digit in pin)
                 phone.Do("tap Btn" + digit);
-            Until(phone, "== MapPage");
-            if (!Shows(phone, "map Map at 55.7558,37.6173, 2 areas", 15))
-            {
-                // Now and then the first location request on the map ends without a point (see
-                // the closing note); leaving the map and coming back asks again.
-                phone.Do("tap imgMenu");
-                phone.Do("select listView 1");
-                phone.Do("tap imgHamburger");
-                phone.Do("select listView 0");
-            }
-            Until(phone, "map Map at 55.7558,37.6173, 2 areas");
+            Until(phone, "entry entrySearch \"Tverskaya Street 7, Moscow, Russia\"");
             return phone;
         }
 

@@ -39,9 +39,23 @@ namespace SelriVio.Tests
             phone.Do("answer OK");
             Assert.Contains("label lbCarNumber \"A001AA77\"", phone.Do("tap slCarsIco 0"));
             Assert.Equal("A001AA77", MFData.ActiveClient.ActiveCar.Number);
+            phone.Do("tap slCarsIco 1");
+            ReopenMyCars(phone);
+            app.Until(phone, "label lbCarNumber \"B222BB77\"");
             var panel = phone.Do("tap btnFillCar");
             Assert.Contains("== MapPage", panel);
-            app.Until(phone, "label lbCarName \"Toyota Camry\"");
+            app.Until(phone, "label lbCarName \"Lada Vesta\"");
+        }
+
+        /// <summary>
+        /// From My cars to the map, then My cars again.
+        /// </summary>
+        static void ReopenMyCars(Phone.Phone phone)
+        {
+            phone.Do("tap imgHamburger");
+            phone.Do("select listView 0");
+            phone.Do("tap imgMenu");
+            phone.Do("select listView 1");
         }
 
         [Fact]
@@ -120,6 +134,10 @@ namespace SelriVio.Tests
                 phone.Do("tap Close1x");
                 phone.Do("answer Yes");
                 Assert.Equal(new[] { "A001AA77", "C334CC77" }, MFData.ActiveClient.Cars.Select(c => c.Number));
+                ReopenMyCars(phone);
+                Assert.Contains("label lbCarNumber \"A001AA77\"", phone.Screen());
+                phone.Do("tap btnFillCar");
+                app.Until(phone, "label lbCarName \"Toyota Camry\"");
                 phone.Do("sleep");
                 dataDir = app.DataDir;
             }

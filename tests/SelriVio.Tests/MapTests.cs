@@ -25,13 +25,12 @@ namespace SelriVio.Tests
         }
 
         [Fact]
-        public void M2_AddressSearchSetsTheDeliveryPoint()
+        public void M2_AddressSearchShowsAtMostFiveHintsAndSetsTheDeliveryPoint()
         {
             using var phone = app.SignedIn();
-            var hints = phone.Do("type entrySearch tver");
-            Assert.Contains("label \"Tverskaya Street 7\"", hints);
-            Assert.Contains("label \"Tverskaya Street 22\"", hints);
-            Assert.DoesNotContain("Arbat", hints);
+            Assert.DoesNotContain("label \"Moscow, Russia\"", phone.Do("type entrySearch m"));
+            var hints = phone.Do("type entrySearch mo").Split('\n');
+            Assert.Equal(5, hints.Count(l => l.Trim() == "label \"Moscow, Russia\""));
             var chosen = phone.Do("tap Tverskaya Street 22");
             Assert.Contains("map Map at 55.7665,37.6005", chosen);
             Assert.Contains("entry entrySearch \"Tverskaya Street 22, Moscow, Russia\"", chosen);
@@ -43,6 +42,7 @@ namespace SelriVio.Tests
             using var phone = app.SignedIn();
             var panel = phone.Do("tap btnFill");
             Assert.Contains("picker pkrFuel \"AI-95\"", panel);
+            Assert.Contains("label pinSnippet \"Tverskaya Street 7, Moscow, Russia\"", panel);
             phone.Do("type lbFuelVolume 5");
             Assert.Contains("alert:  | The volume must not be less than 10 l", phone.Do("tap btnAction"));
             phone.Do("answer OK");
@@ -89,13 +89,13 @@ namespace SelriVio.Tests
         [Fact]
         public void M5_M8_M9_OrdersStripRefreshesDriversShowAndTheDriverIsCalled()
         {
-            using var phone = app.SignedIn();
+            using var phone = app.SignedIn("9990000003", "3333");
+            app.Until(phone, "B456CD77 (55.72,37.55)");
             app.PlaceCashOrder(phone);
             Assert.Contains("label \"New\"", phone.Screen());
             app.Server.OrderStep = TimeSpan.FromSeconds(25);
             var screen = app.Until(phone, "label \"Driver ", 90);
-            Assert.Contains("Arrives in:", screen);
-            Assert.Contains("B456CD77 (55.72,37.55)", screen);
+            Assert.Contains("Arrives in: less than a minute", screen);
             phone.Do("select svContent 0");
             phone.Do("tap imgCallBooster");
             Assert.Contains("[open] tel:89990001122", phone.Log);
@@ -112,6 +112,7 @@ namespace SelriVio.Tests
             Assert.Contains("label lbCarNumber \"A001AA77\"", popup);
             Assert.Contains("label lbOrderLiters \"20 l\"", popup);
             Assert.Contains("label lbPaymentType \"Cash\"", popup);
+            Assert.Contains("label lbOrderAddress \"Tverskaya Street 7, Moscow, Russia\"", popup);
             phone.Do("tap btnCancel");
             phone.Do("answer Yes");
             app.Until(phone, "== MapPage");

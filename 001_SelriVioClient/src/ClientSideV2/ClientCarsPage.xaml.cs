@@ -326,6 +326,7 @@ namespace SelriVio.Client.ClientSideV2
                 // SetCars rebuilds every grid so that Index matches the shortened Cars list again.
                 // Afterwards the carousel goes back to the start, where the first car is selected.
                 SetCars();
+                MFData.ActiveClient.ActiveCar = Cars[0];
                 await svCarIcons.ScrollToAsync(0, 0, false);
             }
         }
