@@ -24,6 +24,7 @@ namespace SelriVio.Tests
         static readonly Assembly[] AppAssemblies = { typeof(MFData).Assembly, typeof(App).Assembly, typeof(Rg.Plugins.Popup.Services.PopupNavigation).Assembly };
         readonly List<(FieldInfo Field, object Value)> initial;
         readonly string root = Path.Combine(Path.GetTempPath(), "selrivio-tests-" + Guid.NewGuid().ToString("N"));
+        readonly string serverState;
 
         public AppFixture()
         {
@@ -33,7 +34,8 @@ namespace SelriVio.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Server = new FuelServer(port, stateFile: Path.Combine(root, "server-state.json"));
+            serverState = Path.Combine(root, "server-state.json");
+            Server = new FuelServer(port, stateFile: serverState);
             Server.Start();
             initial = AppAssemblies.SelectMany(a => a.GetTypes()).Where(t => !t.IsGenericTypeDefinition)
                 .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -49,7 +51,7 @@ namespace SelriVio.Tests
         public void RestartServer()
         {
             Server.Stop();
-            Server = new FuelServer(new Uri(Server.BaseUrl).Port, stateFile: Path.Combine(root, "server-state.json"));
+            Server = new FuelServer(new Uri(Server.BaseUrl).Port, stateFile: serverState);
             Server.Start();
         }
 
