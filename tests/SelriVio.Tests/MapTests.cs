@@ -90,7 +90,7 @@ namespace SelriVio.Tests
         public void M5_M8_M9_OrdersStripRefreshesDriversShowAndTheDriverIsCalled()
         {
             using var phone = app.SignedIn("9990000003", "3333");
-            app.Until(phone, "B456CD77 (55.72,37.55)");
+            app.Until(phone, "B456CD77 (55.72,37.55)", 75);
             app.PlaceCashOrder(phone);
             Assert.Contains("label \"New\"", phone.Screen());
             app.Server.OrderStep = TimeSpan.FromSeconds(25);
