@@ -247,9 +247,7 @@ namespace SelriVio.Core
             }
             else
             {
-                // Numbered by list size rather than by GetNextOrderNumber. With stored numbers 1
-                // and 5, the new order gets 3.
-                order.Number = Orders.Count + 1;
+                order.Number = GetNextOrderNumber();
                 Orders.Add(order);
             }
         }

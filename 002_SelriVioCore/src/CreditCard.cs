@@ -5,7 +5,7 @@ using System;
 namespace SelriVio.Core
 {
     /// <summary>
-    /// Stored card row linked to a client. Bank and Holder are not persisted.
+    /// Stored card row linked to a client. Bank, Holder and the security code are not persisted.
     /// </summary>
     public class CreditCard : Entity
     {
@@ -38,6 +38,7 @@ namespace SelriVio.Core
                 return masked;
             }
         }
+        [Ignore]
         public int CVC { get; set; }
         public DateTime ExpiredDate { get; set; }
         [Ignore]

@@ -61,6 +61,7 @@ namespace SelriVio.Core
                     dbFileStream.CopyTo(ms);
                     dbFileBytes = ms.ToArray();
                 }
+                dbFileStream.Dispose();
 
                 if (dbFileBytes != null)
                     DBInited = DependencyService.Get<IFileHelper>().SaveFile(DATABASE_NAME, dbFileBytes);
@@ -669,7 +670,7 @@ namespace SelriVio.Core
 
             return new FuelType
             {
-                Id = fuelTypes.Max(x => x.Id) + 1,
+                Id = fuelTypes.Select(x => x.Id).DefaultIfEmpty().Max() + 1,
                 Name = fuelTypeName
             };
         }

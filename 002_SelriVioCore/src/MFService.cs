@@ -134,7 +134,7 @@ namespace SelriVio.Core
                 baseUrl = IsOrg ? CLIENT_API_ORG_URL : CLIENT_API_URL;
             }
 
-            ret.request = baseUrl + string.Format(attribute.FormatString, pars);
+            ret.request = baseUrl + string.Format(attribute.FormatString, pars.Select(x => Uri.EscapeDataString(x ?? string.Empty)).ToArray());
             ret.response = null;
 
             while (isBusy)
@@ -164,7 +164,7 @@ namespace SelriVio.Core
                     ret.response = ret.response.Replace(@"""vUser"":[],", string.Empty);
                     if (string.IsNullOrEmpty(ret.response))
                     {
-                        ret.ErrorMessage = "system-servernotresponse-error".Translate();
+                        ret.Error = ret.ErrorMessage = "system-servernotresponse-error".Translate();
                         return ret;
                     }
                     ret.RequestDone = true;
@@ -172,7 +172,7 @@ namespace SelriVio.Core
                 catch (Exception reqEx)
                 {
                     failed?.Invoke();
-                    ret.ErrorMessage = "system-sendrequest-error".Translate() + " " + Environment.NewLine + reqEx.Message;
+                    ret.Error = ret.ErrorMessage = "system-sendrequest-error".Translate() + " " + Environment.NewLine + reqEx.Message;
                     return ret;
                 }
 
@@ -455,7 +455,7 @@ namespace SelriVio.Core
 
                 if (resp.Orders != null && resp.Orders.Count > 0 && resp.Orders[0] != null)
                 {
-                    resp.Orders[0].OrderBy(x => x.OrderId);
+                    resp.Orders[0] = resp.Orders[0].OrderBy(x => x.OrderId).ToList();
                     for(var i = 0; i < resp.Orders[0].Count; i++)
                     {
                         BoosterApiOrder data = resp.Orders[0][i];
@@ -589,7 +589,7 @@ namespace SelriVio.Core
                     resp.vAuto[0] != null)
                 {
                     var l1 = resp.vAuto?[0];
-                    l1.OrderBy(x => x.ID_ORDER);
+                    l1 = l1.OrderBy(x => x.ID_ORDER).ToList();
 
                     for (var i = 0; i < l1.Count; i++)
                     {
@@ -777,6 +777,7 @@ namespace SelriVio.Core
             }
             catch (Exception ex)
             {
+                return ex.Message;
             }
 
             foreach (var item in MFData.CarColors)
@@ -824,6 +825,7 @@ namespace SelriVio.Core
             }
             catch (Exception ex)
             {
+                return ex.Message;
             }
 
             foreach (var item in MFData.OrderStatuses)
@@ -909,6 +911,8 @@ namespace SelriVio.Core
                 {
                     foreach (var data in resp.FUEL[0])
                     {
+                        if (data.FuelType == null)
+                            continue;
                         var found = MFData.FuelTypes.Where(x => x.Name == data.FuelName).FirstOrDefault();
                         if (found == null)
                         {
@@ -1007,7 +1011,7 @@ namespace SelriVio.Core
                         });
                     ret = ret && resp.Result;
 
-                    if (resp.Result && resp.Result && resp.ORDERs.Count > 0 &&
+                    if (resp.Result && resp.Result && resp.ORDERs?.Count > 0 &&
                         resp.ORDERs[0].Count > 0 &&resp.ORDERs?[0]?[0] != null)
                     {
                         DateTime orderDate = DateTime.MinValue;
@@ -1114,7 +1118,7 @@ namespace SelriVio.Core
                 return false;
             }
 
-            if (resp.Result && resp.Result && resp.ORDERs.Count > 0 &&
+            if (resp.Result && resp.Result && resp.ORDERs?.Count > 0 &&
                         resp.ORDERs[0].Count > 0 && resp.ORDERs?[0]?[0] != null)
             {
                 DateTime orderDate = DateTime.MinValue;
@@ -1150,7 +1154,7 @@ namespace SelriVio.Core
                 order.Car = MFData.ActiveClient.Cars?.Where(x => x.Number == data.GOSNOMER).FirstOrDefault();
                 order.Cost = data.Cost != null ? (decimal)data.Cost : 0.0M;
                 order.PayedSum = data.COSTOPL != null ? (decimal)data.COSTOPL : 0.0M;
-                order.Address = order.Address;
+                order.Address = data.Address;
                 order.Comment = data.orderComment;
                 if (order.Number == 0)
                 {
@@ -1414,7 +1418,7 @@ namespace SelriVio.Core
             var resp = await ExecuteCommand(BoosterApiCommand.SendRebillTransactionParams, new string[] {
                 transactionId.ToString(),
                 order.ServiceId.ToString(),
-                order.Cost.ToString()
+                order.Cost.ToString().Replace(",", ".")
             });
 
             return resp.ErrorMessage;

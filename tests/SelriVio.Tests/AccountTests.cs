@@ -153,6 +153,12 @@ namespace SelriVio.Tests
             phone.Do("type lbCarNumber A777AA77");
             phone.Do("tap btnRegister");
             app.Until(phone, "label lbPhoneNumber \"A777AA77\"");
+            app.Server.Stop();
+            foreach (var key in "4321")
+                phone.Do("tap Btn" + key);
+            Assert.Contains("alert: Error | ", phone.Screen());
+            phone.Do("answer OK");
+            app.RestartServer();
             foreach (var key in "4321")
                 phone.Do("tap Btn" + key);
             app.Until(phone, "== MapPage");

@@ -52,6 +52,9 @@ namespace SelriVio.Tests
             Assert.Contains("label lbPrice \"1298.00 RUB\"", phone.Do("type lbFuelVolume 20"));
             app.Until(phone, "== MapPage");
             Assert.Contains("== NavigationPage: Delivery window", phone.Do("tap btnAction"));
+            phone.Do("tap lbStartDate");
+            phone.Do("tap btnConfirm");
+            app.Until(phone, "== NavigationPage: Payment");
         }
 
         [Fact]

@@ -26,14 +26,15 @@ namespace SelriVio.Tests
             Assert.Contains("label PersonalDiscountLb \"3% (1.57 RUB/l)\"", checkout);
             Assert.Contains("label TotalFinalCostLb \"1266.60 RUB\"", checkout);
             phone.Do("tap lbPayByCashLater");
-            phone.Do("type editorComment Gate 2");
+            phone.Do("type editorComment Gate 2 & 3");
             Assert.Contains("alert: Payment | You will pay cash on delivery | [Yes] [Cancel]", phone.Do("tap btnPay"));
             Assert.Contains("== NavigationPage: Order placed", phone.Do("answer Yes"));
             Assert.Contains("== MapPage", phone.Do("tap btnBack"));
             var order = MFData.ActiveClient.Orders.Last();
             Assert.True(order.ServiceId > 0);
             Assert.Equal(1266.60m, order.Cost);
-            Assert.Equal("Gate 2", order.Comment);
+            Assert.True(MFService.RefreshOrder(order).Result);
+            Assert.Equal("Gate 2 & 3", order.Comment);
             Assert.Equal(1, order.IsCash);
         }
 

@@ -185,7 +185,7 @@ namespace SelriVio.Client.ClientSideV2
             if (pkrBrand.PickerControl.SelectedIndex == -1)
             {
                 pkrModel.PickerControl.SelectedIndex = -1;
-                pkrModel.IsEnabled = false;
+                pkrModel.PickerControl.IsEnabled = false;
                 IsAcceptButtonEnable();
                 return;
             }
@@ -384,6 +384,7 @@ namespace SelriVio.Client.ClientSideV2
                 string result = await MFData.SaveAppData();
                 if (!string.IsNullOrEmpty(result))
                 {
+                    MFData.ActiveClient.Cars.Remove(currentCar);
                     await Application.Current.MainPage.DisplayAlert("dialog-error".Translate(), result, "dialog-ok".Translate());
                 }
                 else
@@ -411,7 +412,12 @@ namespace SelriVio.Client.ClientSideV2
                 {
                     currentCar.Photo = carPhotoArray;
                 }
-                MFData.SaveAppData();
+                string result = await MFData.SaveAppData();
+                if (!string.IsNullOrEmpty(result))
+                {
+                    await Application.Current.MainPage.DisplayAlert("dialog-error".Translate(), result, "dialog-ok".Translate());
+                    return;
+                }
                 await Application.Current.MainPage.DisplayAlert("", "addcar-carchanged".Translate(), "dialog-ok".Translate());
                 App.NavPage.Pop();
                 if (ClientCarsPage.Instance != null)
@@ -437,7 +443,8 @@ namespace SelriVio.Client.ClientSideV2
             if (carPhoto == null)
                 return;
             var myStream = new System.IO.MemoryStream();
-            carPhoto.GetStream().CopyTo(myStream);
+            using (var photoStream = carPhoto.GetStream())
+                photoStream.CopyTo(myStream);
 
             if (Device.RuntimePlatform == Device.Android)
             {

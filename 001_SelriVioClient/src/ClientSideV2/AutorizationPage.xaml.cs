@@ -454,6 +454,9 @@ namespace SelriVio.Client.ClientSideV2
                 {
                     await MFService.ClientAuthUser(MFData.ActiveClient.ServiceID, MFData.ActiveClient.Pass);
                 }
+                // A refused or failed attempt leaves the PIN field empty for the user's own PIN.
+                if (!MFService.Authorized)
+                    FakeEntry.Text = "";
             }
 
             if (MFService.Authorized)

@@ -125,9 +125,9 @@ namespace SelriVio.Client.ClientSideV2
             // The trailing spacer lets the last icon scroll as far as the leading edge, matching
             // the left margin set just below.
             slCarsIco.Children.Add(new Grid { WidthRequest = ScrollViewSideOffset });
-            // Each call adds another spacer here, because slCarUnderline is never cleared the way
-            // slCarsIco is.
-            slCarUnderline.Children.Add(new Grid { WidthRequest = ScrollViewSideOffset });
+            // slCarUnderline is never cleared the way slCarsIco is, so its spacer is added once.
+            if (slCarUnderline.Children.Count < 2)
+                slCarUnderline.Children.Add(new Grid { WidthRequest = ScrollViewSideOffset });
             slCarsIco.Margin = new Thickness(ScrollViewSideOffset, 0, 0, 0);
             // A third of the underline width is added so the underline sits under the icon rather
             // than at its left edge.
@@ -351,6 +351,7 @@ namespace SelriVio.Client.ClientSideV2
                     Cars = MFData.ActiveClient.Cars;
                     SetCars();
                     updateOnAppearing = false;
+                    blockOnAppearing = false;
                     var idx0 = Cars.FindIndex(x => x.Id == Cars.Max(y=> y.Id));
                     if (idx0 == 0)
                         await svCarIcons.ScrollToAsync(0, 0, false);
@@ -373,11 +374,10 @@ namespace SelriVio.Client.ClientSideV2
                 if (Cars == null)
                     return;
                 curCar = MFData.ActiveClient.ActiveCar;
-                // If no car matches, FindIndex returns -1, which falls through to the else branch
-                // with a negative offset.
+                // If no car matches, FindIndex returns -1 and the carousel goes to the start.
                 var idx = Cars.FindIndex(x => x.Id == curCar?.Id);
 
-                if (idx == 0)
+                if (idx <= 0)
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         svCarIcons.ScrollToAsync(0, 0, false);

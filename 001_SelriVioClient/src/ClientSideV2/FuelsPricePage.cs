@@ -66,7 +66,7 @@ namespace SelriVio.Client.ClientSideV2
 				grdMain.Children.Add(line);
 				// Count - 1 is the row added just above.
 				Grid.SetRow(line, grdMain.RowDefinitions.Count - 1);
-				Grid.SetColumnSpan(line, 6);
+				Grid.SetColumnSpan(line, 7);
 
 				grdMain.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 				// Вертикальная линия начала таблицы
@@ -138,7 +138,7 @@ namespace SelriVio.Client.ClientSideV2
 			};
 			grdMain.Children.Add(lastLine);
 			Grid.SetRow(lastLine, grdMain.RowDefinitions.Count - 1);
-			Grid.SetColumnSpan(lastLine, 6);
+			Grid.SetColumnSpan(lastLine, 7);
 		}
 
 

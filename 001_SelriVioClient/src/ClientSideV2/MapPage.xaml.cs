@@ -269,13 +269,17 @@ namespace SelriVio.Client.ClientSideV2
                                     }
                                     catch (Exception e)
                                     {
+                                        // Both lookups failed: the map and CarLocation stay as
+                                        // they were.
                                         GoogleAnalyticsHelper.SendException("MapPage:HintTapped " + e.Message, false);
+                                        indcLoading.IsVisible = false;
+                                        indcLoading.IsRunning = false;
+                                        blockSearch = false;
+                                        return;
                                     }
                                 }
                             }
 
-                            // If both lookups fail, lonlat keeps its default values and is still
-                            // applied to the map and to CarLocation.
                             indcLoading.IsVisible = false;
                             indcLoading.IsRunning = false;
                             Map.RefreshMapItems();

@@ -116,7 +116,7 @@ namespace SelriVio.Client.ClientSideV2
 
         public void HideBackButton()
         {
-            this.navigationBar.Hamburger.Source = "";
+            this.navigationBar.Hamburger.Source = IsMenuButtonVisible ? "HamburgerMap" : "";
             IsBackButtonVisible = false;
         }
 

@@ -54,7 +54,8 @@ namespace SelriVio.Client.ClientSideV2
             listView.ItemsSource = source;
             // Each cell's layout is fixed at 90 units tall, so the list is sized to fit every row
             // without scrolling inside itself: 3 orders give 270.
-            listView.HeightRequest = 90 * source.Count;
+            listView.HeightRequest = 90 * (source?.Count ?? 0);
+            listView.ItemTapped -= ListView_ItemTapped;
             listView.ItemTapped += ListView_ItemTapped;
 
             base.OnAppearing();

@@ -153,6 +153,7 @@ namespace SelriVio.Client.ClientSideV2
             }
             catch (System.Net.WebException we)
             {
+                result.EnqueueError(we);
                 _GAHelper.CreateMessageHitEvent(we.Message);
                 await _failCallback(result);
                 return result;

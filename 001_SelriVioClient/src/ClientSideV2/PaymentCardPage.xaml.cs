@@ -264,11 +264,14 @@ namespace SelriVio.Client.ClientSideV2
         }
         async void ValidatePromoImg_Tapped(object sender, EventArgs e)
         {
-            // The current promo is dropped before validating. An empty box leaves no promo, but
-            // the cost is not recalculated in that case.
+            // The current promo is dropped before validating. An empty box leaves no promo, and
+            // the cost is recalculated without it.
             curPromo = null;
             if (string.IsNullOrEmpty(lbPromoCode.Text))
+            {
+                CalculateOrderCost();
                 return;
+            }
             indicator.IsVisible = true;
             await CheckPromoCode(lbPromoCode.Text);
             indicator.IsVisible = false;

@@ -122,6 +122,7 @@ namespace SelriVio.Client.ClientSideV2
             else if (e.Url == MFPayOnline.PAYMENT_URL_FAIL)
             {
                 await Application.Current.MainPage.DisplayAlert("payment-confirmtitle".Translate(), string.Format("payment-error".Translate(), _order.ServiceId.ToString()), "dialog-ok".Translate());
+                App.Instance.mapPage.Parent = null;
                 Application.Current.MainPage = new MainPage(App.Instance.mapPage);
             }
             else if(e.Url == "https://fuelpay.example/minus_otmenatrzaction")

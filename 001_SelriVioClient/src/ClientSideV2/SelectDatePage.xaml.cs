@@ -131,11 +131,11 @@ namespace SelriVio.Client.ClientSideV2
                     {
                         if (Device.RuntimePlatform == Device.Android)
                         {
-                            (timePicker.Content as TimePicker).Time = new TimeSpan(StartTime.Value.Hour + 1, StartTime.Value.Minute, 0);
+                            (timePicker.Content as TimePicker).Time = StartTime.Value.AddHours(1).TimeOfDay;
                         }
                         else
                         {
-                            NativePicker.OnValueChanged(new DateTime(DateTime.Today.Year, DateTime.Today.Month, DateTime.Today.Day, StartTime.Value.Hour + 1, StartTime.Value.Minute, 0));
+                            NativePicker.OnValueChanged(DateTime.Today.Add(StartTime.Value.AddHours(1).TimeOfDay));
                         }
 
                         StartTime = StartTime.Value.AddHours(1);
@@ -416,7 +416,7 @@ namespace SelriVio.Client.ClientSideV2
                             // Pickable check below is what keeps them from being circled.
                             if (day.DayNumber.Text == EndDate?.Day.ToString())
                             {
-                                if (date.Month == EndDate.Value.Month && day.Type == CalendarDayNumberField.DayType.Pickable)
+                                if (date.Month == EndDate.Value.Month && date.Year == EndDate.Value.Year && day.Type == CalendarDayNumberField.DayType.Pickable)
                                 {
                                         if (isOneDay)
                                         {
@@ -451,7 +451,7 @@ namespace SelriVio.Client.ClientSideV2
                         {
                             if (day.DayNumber.Text == StartDate?.Day.ToString())
                             {
-                                if (date.Month == StartDate.Value.Month && day.Type == CalendarDayNumberField.DayType.Pickable)
+                                if (date.Month == StartDate.Value.Month && date.Year == StartDate.Value.Year && day.Type == CalendarDayNumberField.DayType.Pickable)
                                 {
                                         if (lbStartDate.Opacity != 1)
                                         {
@@ -570,6 +570,9 @@ namespace SelriVio.Client.ClientSideV2
 
         void StartEndDateChanged(object sender, EventArgs e)
         {
+            // A tap on the label already being edited changes nothing.
+            if ((sender as View)?.Opacity == 1)
+                return;
             if (sender == lbStartDate)
             {
                 // Leaving the end label saves the picker value as the end time before the start
@@ -625,16 +628,15 @@ namespace SelriVio.Client.ClientSideV2
                                                 EndTime.Value.Minute,
                                                 0);
 
-                // If the saved end is not after the start, it is reset to StartDate plus one hour.
-                // StartDate keeps the time from when it was set, so the result is not tied to
-                // StartTime.
+                // If the saved end is not after the start, it is reset to one hour after the start
+                // day and time.
                 if (startDate >= endDate)
                 {
-                    EndTime = EndDate = StartDate.Value.AddHours(1);
+                    EndTime = EndDate = endDate = startDate.AddHours(1);
                 }
 
                 // Android rebuilds the month of EndDate. Other platforms use the local endDate,
-                // which is built before any reset above.
+                // which follows any reset above.
                 if (Device.RuntimePlatform == Device.Android) CreateCalendar(EndDate ?? CurrentDate);
                 else CreateCalendar(endDate);
             }
@@ -696,11 +698,9 @@ namespace SelriVio.Client.ClientSideV2
                 }
                 else
                 {
+                    // A past day is ignored and the start stays as it was.
+                    if (new DateTime(CurrentDate.Year, CurrentDate.Month, Convert.ToInt32(day.DayNumber.Text)) < DateTime.Today) return;
                     StartDate = new DateTime(CurrentDate.Year, CurrentDate.Month, Convert.ToInt32(day.DayNumber.Text));
-
-                    // StartDate is assigned before this check, so a past day still replaces it,
-                    // but no circle is drawn for it.
-                    if (StartDate.Value.Date < DateTime.Today) return;
 
                     ChangeCircleDay(day, CalendarDayNumberField.CircleType.Fill);
 
@@ -717,7 +717,7 @@ namespace SelriVio.Client.ClientSideV2
                             {
                                 (child as CalendarDayNumberField).RemoveCircle(CalendarDayNumberField.CircleType.Stroke);
 
-                                if ((child as CalendarDayNumberField).DayNumber.Text == EndDate.Value.Day.ToString())
+                                if ((child as CalendarDayNumberField).DayNumber.Text == EndDate.Value.Day.ToString() && (child as CalendarDayNumberField).Type == CalendarDayNumberField.DayType.Pickable)
                                 {
                                     (child as CalendarDayNumberField).AddCircle(CalendarDayNumberField.CircleType.Stroke, true);
                                 }

@@ -254,7 +254,8 @@ namespace SelriVio.Client.ClientSideV2
             { return; }
 
             var stream = new System.IO.MemoryStream();
-            clientPhoto.GetStream().CopyTo(stream);
+            using (var photoStream = clientPhoto.GetStream())
+                photoStream.CopyTo(stream);
             if (Device.RuntimePlatform == "Android")
             {
                 // Only Android photos over 50000 bytes are downsized, to 300 by 300. If resizing

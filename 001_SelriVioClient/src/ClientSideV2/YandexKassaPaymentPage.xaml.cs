@@ -57,6 +57,8 @@ namespace SelriVio.Client.ClientSideV2
         /// </summary>
         protected override async void OnDisappearing()
         {
+            // Leaving the page also ends the background polling.
+            _paymentChecking = false;
             var check = await YandexKassaHandler.CheckPayment(_order);
             App.ClearTestLog();
             await MFService.OrderSetYKPayment(_order, check.Error);

@@ -1,5 +1,6 @@
 using SelriVio.Client.ClientSide.Helper;
 using SelriVio.Client.ClientSide.Pages.ClientPages.Models;
+using SelriVio.Core;
 using System;
 using System.Globalization;
 using Xamarin.Forms;
@@ -28,7 +29,7 @@ namespace SelriVio.Client.ClientSide.Converter
 
             TimeSpan timeLeft = orderView.Order.BoosterArriveTime.Value - DateTime.Now;
 
-            return "order-time-left: " + timeLeft.ToReadableString();
+            return "order-time-left".Translate() + ": " + timeLeft.ToReadableString();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

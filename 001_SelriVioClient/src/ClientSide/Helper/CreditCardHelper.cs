@@ -117,7 +117,7 @@ namespace SelriVio.Client.ClientSide.Helper
             }
             else
             {
-                fromIndex = 14;
+                fromIndex = 13;
             }
 
             for (var i = 0; i < Number.Length; i++)

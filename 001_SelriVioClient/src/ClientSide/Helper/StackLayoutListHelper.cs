@@ -94,9 +94,8 @@ namespace SelriVio.Client.ClientSide.Helper
 
                 OrdersListLayout.Children.Add(nextStackOrder);
 
-                // This compares against the full order count, so with more than three orders a
-                // separator also follows the third row.
-                if (i != orders.Count - 1)
+                // No separator follows the last shown row.
+                if (i != size - 1)
                 {
                     OrdersListLayout.Children.Add(new BoxView()
                     {

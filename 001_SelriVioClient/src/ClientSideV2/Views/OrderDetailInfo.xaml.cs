@@ -102,7 +102,8 @@ namespace SelriVio.Client.ClientSideV2.Views
                 var swHandler = new TapGestureRecognizer();
                 swHandler.Tapped += (s, e) =>
                 {
-                    swFullTank.IsToggled = !swFullTank.IsToggled;
+                    if (swFullTank.IsEnabled)
+                        swFullTank.IsToggled = !swFullTank.IsToggled;
                 };
                 gridSwitch.GestureRecognizers.Add(swHandler);
             }
@@ -146,6 +147,8 @@ namespace SelriVio.Client.ClientSideV2.Views
             // выбран тот тип топлива который сейчас выбран вместо того какой в машине
             if (pkrFuel.PickerControl.SelectedIndex != -1)
                 curFuel = FuelTypes.FirstOrDefault(x => x.Name == pkrFuel.PickerControl.Items[pkrFuel.PickerControl.SelectedIndex]);
+            else
+                curFuel = null;
             if (curFuel == null)
                 curFuel =
                     MFData.FuelTypes.FirstOrDefault(x => x.Name == Car?.FuelType?.Name);
@@ -301,6 +304,7 @@ namespace SelriVio.Client.ClientSideV2.Views
                 // the button and layout are switched to commit mode.
                 if (order == null)
                     return;
+                Order = order;
                 btnAction.Text = "";
                 slBtnCaption.IsVisible = true;
                 // FromDate and ToDate are read with .Value, so both must be set on an order passed
