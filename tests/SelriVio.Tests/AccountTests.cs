@@ -156,9 +156,10 @@ namespace SelriVio.Tests
             app.Server.Stop();
             foreach (var key in "4321")
                 phone.Do("tap Btn" + key);
-            Assert.Contains("alert: Error | ", phone.Screen());
-            phone.Do("answer OK");
+            var failed = phone.Screen();
             app.RestartServer();
+            Assert.Contains("alert: Error | ", failed);
+            phone.Do("answer OK");
             foreach (var key in "4321")
                 phone.Do("tap Btn" + key);
             app.Until(phone, "== MapPage");

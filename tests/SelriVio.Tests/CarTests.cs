@@ -75,6 +75,10 @@ namespace SelriVio.Tests
                     Assert.Contains("picker pkrKind (Kind of vehicle) items: 0) Автомобиль, 1) Мотоцикл, 2) Лодка", form);
                     Assert.Contains("picker pkrBrand (Brand) items: 0) BMW, 1) Lada, 2) Toyota, 3) Другое", phone.Do("pick pkrKind 0"));
                     Assert.Contains("picker pkrModel \"Granta\" items: 0) Granta, 1) Vesta", phone.Do("pick pkrBrand 1"));
+                    phone.Do("pick pkrKind 1");
+                    phone.Do("pick pkrKind 0");
+                    phone.Do("pick pkrBrand 1");
+                    Assert.DoesNotContain("it is disabled", phone.Do("tap pkrModel"));
                     phone.Do("pick pkrModel 1");
                     phone.Do("pick pkrColor 2");
                     phone.Do("pick pkrFuel 0");

@@ -31,6 +31,11 @@ namespace SelriVio.Tests
             Assert.DoesNotContain("label \"Moscow, Russia\"", phone.Do("type entrySearch m"));
             var hints = phone.Do("type entrySearch mo").Split('\n');
             Assert.Equal(5, hints.Count(l => l.Trim() == "label \"Moscow, Russia\""));
+            app.Server.Stop();
+            var notFound = phone.Do("tap Arbat Street 10");
+            app.RestartServer();
+            Assert.Contains("map Map at 55.7558,37.6173", notFound);
+            phone.Do("type entrySearch mo");
             var chosen = phone.Do("tap Tverskaya Street 22");
             Assert.Contains("map Map at 55.7665,37.6005", chosen);
             Assert.Contains("entry entrySearch \"Tverskaya Street 22, Moscow, Russia\"", chosen);
@@ -74,6 +79,34 @@ namespace SelriVio.Tests
             phone.Do("answer Yes");
             var next = DateTime.Now.AddMonths(1);
             app.Until(phone, $" - 01.{next:MM} ");
+        }
+
+        [Fact]
+        public void M4_EndResetAfterAStartDayFollowsTheStartTime()
+        {
+            using var phone = app.SignedIn();
+            phone.Do("tap btnFill");
+            phone.Do("type lbFuelVolume 20");
+            phone.Do("tap btnAction");
+            phone.Do("type timePicker 23:00");
+            phone.Do("tap imgRightMonth");
+            phone.Do("tap 15");
+            phone.Do("tap lbEndDate");
+            phone.Do("tap btnConfirm");
+            app.Until(phone, "== NavigationPage: Payment");
+        }
+
+        [Fact]
+        public void M4_PastStartDayIsIgnored()
+        {
+            using var phone = app.SignedIn();
+            phone.Do("tap btnFill");
+            phone.Do("type lbFuelVolume 20");
+            phone.Do("tap btnAction");
+            phone.Do("tap imgLeftMonth");
+            phone.Do("tap 15");
+            phone.Do("tap btnConfirm");
+            app.Until(phone, "== NavigationPage: Payment");
         }
 
         [Fact]
