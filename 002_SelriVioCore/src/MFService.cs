@@ -2134,7 +2134,7 @@ namespace SelriVio.Core
                     !order.ToDate.HasValue ? "null" : order.ToDate.Value.ToString("yyyy-MM-dd HH:mm")
                 });
 
-            return result.Result ? null : result.Error;
+            return result.Result ? null : result.ErrorMessage;
         }
         
         public static async Task<string> BoosterGetEligibleAutos()

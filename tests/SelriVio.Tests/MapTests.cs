@@ -110,6 +110,18 @@ namespace SelriVio.Tests
         }
 
         [Fact]
+        public void M4_EndBeforeOneAfterALateStartTodayIsTaken()
+        {
+            using var phone = app.SignedIn();
+            phone.Do("tap btnFill");
+            phone.Do("type lbFuelVolume 20");
+            phone.Do("tap btnAction");
+            phone.Do("type timePicker 23:00");
+            phone.Do("tap lbEndDate");
+            Assert.DoesNotContain("can't", phone.Do("type timePicker 00:30"));
+        }
+
+        [Fact]
         public void M4_WindowOfNoLengthIsRefused()
         {
             using var phone = app.SignedIn();
