@@ -119,15 +119,23 @@ namespace SelriVio.Tests
         }
 
         /// <summary>
-        /// From the map: fill button, 20 litres, the default window, checkout.
+        /// From the map: fill button, 20 litres, the delivery window page.
         /// </summary>
-        public void ToCheckout(Phone.Phone phone)
+        public void ToWindow(Phone.Phone phone)
         {
             phone.Do("tap btnFill");
             Until(phone, "entry lbFuelVolume");
             phone.Do("type lbFuelVolume 20");
             phone.Do("tap btnAction");
             Until(phone, "== NavigationPage: Delivery window");
+        }
+
+        /// <summary>
+        /// From the map: fill button, 20 litres, the default window, checkout.
+        /// </summary>
+        public void ToCheckout(Phone.Phone phone)
+        {
+            ToWindow(phone);
             phone.Do("tap btnConfirm");
             Until(phone, "== NavigationPage: Payment");
         }

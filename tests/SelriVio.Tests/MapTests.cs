@@ -66,9 +66,7 @@ namespace SelriVio.Tests
         public void M4_WindowEndingNextMonthIsTakenInThatMonth()
         {
             using var phone = app.SignedIn();
-            phone.Do("tap btnFill");
-            phone.Do("type lbFuelVolume 20");
-            phone.Do("tap btnAction");
+            app.ToWindow(phone);
             phone.Do("tap lbEndDate");
             phone.Do("tap imgRightMonth");
             phone.Do("tap 1");
@@ -85,9 +83,7 @@ namespace SelriVio.Tests
         public void M4_EndResetAfterAStartDayFollowsTheStartTime()
         {
             using var phone = app.SignedIn();
-            phone.Do("tap btnFill");
-            phone.Do("type lbFuelVolume 20");
-            phone.Do("tap btnAction");
+            app.ToWindow(phone);
             phone.Do("type timePicker 23:00");
             phone.Do("tap imgRightMonth");
             phone.Do("tap 15");
@@ -100,9 +96,7 @@ namespace SelriVio.Tests
         public void M4_PastStartDayIsIgnored()
         {
             using var phone = app.SignedIn();
-            phone.Do("tap btnFill");
-            phone.Do("type lbFuelVolume 20");
-            phone.Do("tap btnAction");
+            app.ToWindow(phone);
             phone.Do("tap imgLeftMonth");
             phone.Do("tap 15");
             phone.Do("tap btnConfirm");
@@ -113,9 +107,7 @@ namespace SelriVio.Tests
         public void M4_EndBeforeOneAfterALateStartTodayIsTaken()
         {
             using var phone = app.SignedIn();
-            phone.Do("tap btnFill");
-            phone.Do("type lbFuelVolume 20");
-            phone.Do("tap btnAction");
+            app.ToWindow(phone);
             phone.Do("type timePicker 23:00");
             phone.Do("tap lbEndDate");
             Assert.DoesNotContain("can't", phone.Do("type timePicker 00:30"));
@@ -125,9 +117,7 @@ namespace SelriVio.Tests
         public void M4_WindowOfNoLengthIsRefused()
         {
             using var phone = app.SignedIn();
-            phone.Do("tap btnFill");
-            phone.Do("type lbFuelVolume 20");
-            phone.Do("tap btnAction");
+            app.ToWindow(phone);
             var start = DateTime.Now.AddHours(1);
             phone.Do("tap lbEndDate");
             phone.Do($"type timePicker {start:HH:mm}");

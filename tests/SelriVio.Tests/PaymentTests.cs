@@ -42,9 +42,7 @@ namespace SelriVio.Tests
         public void PaymentTypesFromTheServerEnableTheChoices()
         {
             using var phone = app.SignedIn();
-            phone.Do("tap btnFill");
-            phone.Do("type lbFuelVolume 20");
-            phone.Do("tap btnAction");
+            app.ToWindow(phone);
             MFData.PaymentTypes.Remove(0);
             var checkout = phone.Do("tap btnConfirm");
             Assert.Contains("image imgAcceptConditionCheck1 LightGrayCheck.png", checkout);
@@ -56,9 +54,7 @@ namespace SelriVio.Tests
         public void P2_PromoCodeRecalculatesWithPersonalAndTimeDiscounts()
         {
             using var phone = app.SignedIn();
-            phone.Do("tap btnFill");
-            phone.Do("type lbFuelVolume 20");
-            phone.Do("tap btnAction");
+            app.ToWindow(phone);
             phone.Do("type timePicker 23:00");
             phone.Do("tap btnConfirm");
             app.Until(phone, "label FuelByLiterFinalCostLb \"48.21 RUB/l\"");

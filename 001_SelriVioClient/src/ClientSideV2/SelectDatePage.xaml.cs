@@ -698,9 +698,10 @@ namespace SelriVio.Client.ClientSideV2
                 }
                 else
                 {
+                    DateTime tappedDay = new DateTime(CurrentDate.Year, CurrentDate.Month, Convert.ToInt32(day.DayNumber.Text));
                     // A past day is ignored and the start stays as it was.
-                    if (new DateTime(CurrentDate.Year, CurrentDate.Month, Convert.ToInt32(day.DayNumber.Text)) < DateTime.Today) return;
-                    StartDate = new DateTime(CurrentDate.Year, CurrentDate.Month, Convert.ToInt32(day.DayNumber.Text));
+                    if (tappedDay < DateTime.Today) return;
+                    StartDate = tappedDay;
 
                     ChangeCircleDay(day, CalendarDayNumberField.CircleType.Fill);
 
