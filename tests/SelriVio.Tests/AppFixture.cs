@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Reflection;
 using SelriVio.Client;
 using SelriVio.Core;
@@ -25,6 +26,7 @@ namespace SelriVio.Tests
         readonly List<(FieldInfo Field, object Value)> initial;
         readonly string root = Path.Combine(Path.GetTempPath(), "selrivio-tests-" + Guid.NewGuid().ToString("N"));
         readonly string serverState;
+        readonly string serverData;
 
         public AppFixture()
         {
@@ -35,7 +37,17 @@ namespace SelriVio.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             serverState = Path.Combine(root, "server-state.json");
-            Server = new FuelServer(port, stateFile: serverState);
+            // The data file's time discount (22:00-06:00) is moved to six hours that neither this
+            // run's clock nor the default window (one to two hours ahead) reaches, so the totals
+            // without it hold at any time of day.
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+            DiscountHour = DateTime.Now.Hour >= 12 && DateTime.Now.Hour < 21 ? 4 : 16;
+            var discount = data["regions"][0]["fuels"][1]["DiscountByTime"][0];
+            discount["TimeFrom"] = $"{DiscountHour - 2:00}:00";
+            discount["TimeTo"] = $"{DiscountHour + 4:00}:00";
+            serverData = Path.Combine(root, "data.json");
+            File.WriteAllText(serverData, data.ToJsonString());
+            Server = new FuelServer(port, serverData, serverState);
             Server.Start();
             initial = AppAssemblies.SelectMany(a => a.GetTypes()).Where(t => !t.IsGenericTypeDefinition)
                 .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -46,12 +58,17 @@ namespace SelriVio.Tests
         public FuelServer Server { get; private set; }
 
         /// <summary>
+        /// An hour inside the time discount: a window from it to the next hour gets the discount.
+        /// </summary>
+        public int DiscountHour { get; }
+
+        /// <summary>
         /// The server stopped and started again on its port, from what it kept.
         /// </summary>
         public void RestartServer()
         {
             Server.Stop();
-            Server = new FuelServer(new Uri(Server.BaseUrl).Port, stateFile: serverState);
+            Server = new FuelServer(new Uri(Server.BaseUrl).Port, serverData, serverState);
             Server.Start();
         }
 

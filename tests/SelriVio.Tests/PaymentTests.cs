@@ -55,7 +55,11 @@ namespace SelriVio.Tests
         {
             using var phone = app.SignedIn();
             app.ToWindow(phone);
-            phone.Do("type timePicker 23:00");
+            phone.Do("tap imgRightMonth");
+            phone.Do("tap 15");
+            phone.Do($"type timePicker {app.DiscountHour:00}:00");
+            phone.Do("tap lbEndDate");
+            phone.Do($"type timePicker {app.DiscountHour + 1:00}:00");
             phone.Do("tap btnConfirm");
             app.Until(phone, "label FuelByLiterFinalCostLb \"48.21 RUB/l\"");
             phone.Do("type lbPromoCode XXXX");
