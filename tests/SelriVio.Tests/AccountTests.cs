@@ -182,7 +182,8 @@ namespace SelriVio.Tests
             Assert.Contains("label lbPhoneNumberCaption \"Номер телефона\"", russian);
             Assert.Contains("picker pkrCountry \"Moldova\"", russian);
             Assert.Contains("entry lbPhoneNumber \"+373 (69) 123-456\"", russian);
-            Assert.Contains("label lbPhoneNumberCaption \"Phone number\"", phone.Do("pick pkrLanguage 0"));
+            phone.Do("pick pkrLanguage 0");
+            app.Until(phone, "label lbPhoneNumberCaption \"Phone number\"");
         }
 
         [Fact]

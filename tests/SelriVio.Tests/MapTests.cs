@@ -118,9 +118,12 @@ namespace SelriVio.Tests
         {
             using var phone = app.SignedIn();
             app.ToWindow(phone);
-            var start = DateTime.Now.AddHours(1);
+            phone.Do("tap imgRightMonth");
+            phone.Do("tap 15");
+            phone.Do("type timePicker 10:00");
             phone.Do("tap lbEndDate");
-            phone.Do($"type timePicker {start:HH:mm}");
+            phone.Do("tap 15");
+            phone.Do("type timePicker 10:00");
             Assert.Contains("alert: Incorrect delivery window | The end of the window must be after its start", phone.Do("tap btnConfirm"));
         }
 
