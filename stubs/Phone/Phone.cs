@@ -165,8 +165,8 @@ namespace SelriVio.Phone
         }
 
         /// <summary>
-        /// Idle: nothing queued on the main thread and no request in flight for a second, longer
-        /// than the app's own short pauses.
+        /// Idle: nothing queued on the main thread or the thread pool and no request in flight for
+        /// a second, longer than the app's own short pauses.
         /// </summary>
         void WaitIdle(int quietMilliseconds = 1000)
         {
@@ -175,7 +175,7 @@ namespace SelriVio.Phone
             while (watch.Elapsed < TimeSpan.FromSeconds(30))
             {
                 Thread.Sleep(25);
-                quiet = loop.Idle && HttpWatcher.InFlight == 0 ? quiet + 25 : 0;
+                quiet = loop.Idle && HttpWatcher.InFlight == 0 && ThreadPool.PendingWorkItemCount == 0 ? quiet + 25 : 0;
                 if (quiet >= quietMilliseconds)
                     return;
             }
