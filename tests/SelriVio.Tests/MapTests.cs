@@ -85,6 +85,8 @@ namespace SelriVio.Tests
             using var phone = app.SignedIn();
             app.ToWindow(phone);
             phone.Do("type timePicker 23:00");
+            phone.Do("tap lbEndDate");
+            phone.Do("tap lbStartDate");
             phone.Do("tap imgRightMonth");
             phone.Do("tap 15");
             phone.Do("tap lbEndDate");
