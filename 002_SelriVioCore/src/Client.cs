@@ -99,7 +99,7 @@ namespace SelriVio.Core
                 if (Cars != null && Cars.Count > 0)
                 {
                     if (Common.Settings.AppState.ClientActiveCarId > 0)
-                        _activeCar = Cars.FirstOrDefault(Xamarin => Xamarin.Id == Common.Settings.AppState.ClientActiveCarId);
+                        _activeCar = Cars.FirstOrDefault(x => x.Id == Common.Settings.AppState.ClientActiveCarId);
 
                     if (_activeCar == null)
                         _activeCar = Cars[0];

@@ -503,8 +503,8 @@ namespace SelriVio.Core
 
                         if (data.BOOSTER_ID > 0)//Booster data present
                         {
-                            var b = PhoneHelper.ValidPhoneNumber(data.BOOSTER_PHONE);
-                            var booster = MFData.AddBooster(b.Value, (long)data.BOOSTER_ID);
+                            var boosterPhone = PhoneHelper.ValidPhoneNumber(data.BOOSTER_PHONE);
+                            var booster = MFData.AddBooster(boosterPhone.Value, (long)data.BOOSTER_ID);
                             booster.LastName = data.BOOSTER_FIO;
                             if (data.BOOSTER_LAT > 0.0 && data.BOOSTER_LNG > 0.0)
                             {
@@ -588,12 +588,12 @@ namespace SelriVio.Core
                 if (resp.vAuto != null && resp.vAuto.Count > 0 &&
                     resp.vAuto[0] != null)
                 {
-                    var l1 = resp.vAuto?[0];
-                    l1 = l1.OrderBy(x => x.ID_ORDER).ToList();
+                    var orders = resp.vAuto?[0];
+                    orders = orders.OrderBy(x => x.ID_ORDER).ToList();
 
-                    for (var i = 0; i < l1.Count; i++)
+                    for (var i = 0; i < orders.Count; i++)
                     {
-                        var data = l1[i];
+                        var data = orders[i];
                         if (data.ID_ORDER != null && data.ID_ORDER != 0)
                         {
                             if (data.COSTOPL != null && data.COSTOPL != 0)
@@ -833,16 +833,16 @@ namespace SelriVio.Core
                 item.Actual = false;
             }
 
-            foreach (var bcc in BoosterOrderStatuses)
+            foreach (var bos in BoosterOrderStatuses)
             {
-                var color = MFData.OrderStatuses.FirstOrDefault(x => x.Id == bcc.Value);
-                if (color == null)
+                var status = MFData.OrderStatuses.FirstOrDefault(x => x.Id == bos.Value);
+                if (status == null)
                 {
-                    color = new OrderStatus() { Id = bcc.Value };
-                    MFData.OrderStatuses.Add(color);
+                    status = new OrderStatus() { Id = bos.Value };
+                    MFData.OrderStatuses.Add(status);
                 }
-                color.Name = bcc.Name;
-                color.Actual = true;
+                status.Name = bos.Name;
+                status.Actual = true;
             }
 
             MFData.OrderStatuses.RemoveAll(x => !x.Actual);
@@ -1514,7 +1514,7 @@ namespace SelriVio.Core
 
                 MFData.ActiveClient.ServiceID = resp.UserId;
 
-                var c = new Car()
+                var car = new Car()
                 {
                     CarKind = 0,
                     Number = MFData.ActiveClient.CarNumber,
@@ -1522,7 +1522,7 @@ namespace SelriVio.Core
                     FuelType = MFData.GetFuelType(resp.UserFuel),
                 };
 
-                MFData.ActiveClient.AddCar(c);
+                MFData.ActiveClient.AddCar(car);
 
                 err = await MFData.SaveAppData();
                 if (!string.IsNullOrEmpty(err))
@@ -1712,13 +1712,13 @@ namespace SelriVio.Core
                                         string name = null, number = null;
                                         if (!string.IsNullOrWhiteSpace(data.CarName))
                                         {
-                                            var fa = data.CarName.Split(',');
-                                            if (fa != null && fa.Length > 0)
+                                            var nameAndNumber = data.CarName.Split(',');
+                                            if (nameAndNumber != null && nameAndNumber.Length > 0)
                                             {
-                                                name = fa[0];
-                                                if (fa.Length > 1)
+                                                name = nameAndNumber[0];
+                                                if (nameAndNumber.Length > 1)
                                                 {
-                                                    number = fa[1];
+                                                    number = nameAndNumber[1];
                                                 }
                                             }
                                         }
@@ -1817,13 +1817,13 @@ namespace SelriVio.Core
                             string name = null, number = null;
                             if (IsOrg)
                             {
-                                var fa = data.CarName.Split(',');
-                                if (fa != null && fa.Length > 0)
+                                var nameAndNumber = data.CarName.Split(',');
+                                if (nameAndNumber != null && nameAndNumber.Length > 0)
                                 {
-                                    name = fa[0];
-                                    if (fa.Length > 1)
+                                    name = nameAndNumber[0];
+                                    if (nameAndNumber.Length > 1)
                                     {
-                                        number = fa[1];
+                                        number = nameAndNumber[1];
                                     }
                                 }
                             }

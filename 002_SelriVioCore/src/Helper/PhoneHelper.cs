@@ -168,15 +168,15 @@ namespace SelriVio.Core.Helper
 
                 for (int maskIndex = 0; maskIndex < curMask.Length; maskIndex++)
                 {
-                    char charMakeSymbol = curMask[maskIndex];
+                    char maskSymbol = curMask[maskIndex];
 
                     // Only digits and 'x' in the mask use up input digits; literals are not
                     // compared.
-                    if (IsDigit(charMakeSymbol) || charMakeSymbol == 'x')
+                    if (IsDigit(maskSymbol) || maskSymbol == 'x')
                     {
                         // A mask digit must equal the input digit at the same position, while 'x'
                         // accepts any digit. Input with fewer digits than the mask fails.
-                        if (digitIndex >= digitsPhone.Length || (IsDigit(charMakeSymbol) && charMakeSymbol != digitsPhone[digitIndex]))
+                        if (digitIndex >= digitsPhone.Length || (IsDigit(maskSymbol) && maskSymbol != digitsPhone[digitIndex]))
                         {
                             digitsEquals = false;
                             break;
