@@ -45,9 +45,7 @@ namespace SelriVio.Core
 
             try
             {
-                Type type = typeof(MFData);
-                TypeInfo typeInfo = type.GetTypeInfo();
-                var assembly = typeInfo.Assembly;
+                var assembly = typeof(MFData).GetTypeInfo().Assembly;
                 // The bundled template database is an embedded resource. A null stream means it is
                 // not in the assembly under this exact name.
                 Stream dbFileStream = assembly.GetManifestResourceStream("SelriVio.Core.DataAccessLayer.SelriVio.db");
@@ -897,7 +895,7 @@ namespace SelriVio.Core
             Data.UpdateShopInfo(await MFService.GetShopData());
 
             if (!string.IsNullOrEmpty(ActiveClient?.ServicePhoneNumber))
-                await MFService.RefreshFuelList((double)(CurrentCountrySetting?.Lat ?? 0), (double)(CurrentCountrySetting?.Lng ?? 0));
+                await MFService.RefreshFuelList(CurrentCountrySetting?.Lat ?? 0, CurrentCountrySetting?.Lng ?? 0);
 
             // Tries the full culture code first, then the bare language code. As a last resort it
             // uses the device culture, or the default language when there is none.

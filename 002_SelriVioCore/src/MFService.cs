@@ -203,7 +203,7 @@ namespace SelriVio.Core
 
                     completed?.Invoke();
 
-                    ret.Result = ret.Result || ret?.result == RESP_OK || ret?.result?.ToUpper() == "TRUE";
+                    ret.Result = ret.Result || ret.result == RESP_OK || ret.result?.ToUpper() == "TRUE";
 
                     if (!ret.Result)
                     {
@@ -741,7 +741,7 @@ namespace SelriVio.Core
                 var dict = (JsonConvert.DeserializeObject(resp.response) as IEnumerable<KeyValuePair<string, JToken>>)
                     .ToDictionary(kvp => kvp.Key, kvp => kvp.Value.ToString());
 
-                MFData.Translations = new BusinessLayer.ObjectModel.Translations
+                MFData.Translations = new Translations
                 {
                     Items = dict
                 };
@@ -892,8 +892,8 @@ namespace SelriVio.Core
                 item.Price = default(decimal);
                 item.ServiceFee = default(decimal);
                 item.ServiceId = 0;
-                item.MinQuantity = 10;
-                item.MaxQuantity = 1000;
+                item.MinQuantity = FuelType.MIN_QUANTITY;
+                item.MaxQuantity = FuelType.MAX_QUANTITY;
                 item.DiscountByTime.Clear();
             }
 
@@ -930,12 +930,12 @@ namespace SelriVio.Core
                         found.MinQuantity = Convert.ToDecimal(data.minQuantity, CultureInfo.InvariantCulture);
                         if (found.MinQuantity <= 0)
                         {
-                            found.MinQuantity = (decimal)FuelType.MIN_QUANTITY;
+                            found.MinQuantity = FuelType.MIN_QUANTITY;
                         }
                         found.MaxQuantity = Convert.ToDecimal(data.maxQuantity, CultureInfo.InvariantCulture);
                         if (found.MaxQuantity <= 0)
                         {
-                            found.MaxQuantity = (decimal)FuelType.MAX_QUANTITY;
+                            found.MaxQuantity = FuelType.MAX_QUANTITY;
                         }
 
                         if (data.DiscountByTime?.Count > 0)
@@ -1011,7 +1011,7 @@ namespace SelriVio.Core
                         });
                     ret = ret && resp.Result;
 
-                    if (resp.Result && resp.Result && resp.ORDERs?.Count > 0 &&
+                    if (resp.Result && resp.ORDERs?.Count > 0 &&
                         resp.ORDERs[0].Count > 0 &&resp.ORDERs?[0]?[0] != null)
                     {
                         DateTime orderDate = DateTime.MinValue;
@@ -1118,7 +1118,7 @@ namespace SelriVio.Core
                 return false;
             }
 
-            if (resp.Result && resp.Result && resp.ORDERs?.Count > 0 &&
+            if (resp.Result && resp.ORDERs?.Count > 0 &&
                         resp.ORDERs[0].Count > 0 && resp.ORDERs?[0]?[0] != null)
             {
                 DateTime orderDate = DateTime.MinValue;
@@ -1242,8 +1242,7 @@ namespace SelriVio.Core
             order.Number = MFData.ActiveClient.GetNextOrderNumber();
             order.PaymentURL = resp.sURL;
 
-            string errEr = string.Empty;
-            return resp.OrderID == 0 ? "system-emptyorderid-error".Translate() : errEr;
+            return resp.OrderID == 0 ? "system-emptyorderid-error".Translate() : string.Empty;
         }
 
 
@@ -1593,7 +1592,7 @@ namespace SelriVio.Core
                                     DateTime orderDate = DateTime.MinValue;
                                     var freeOrder = new Order();
                                     MFData.FreeOrders.Add(freeOrder);
-                                    freeOrder.ServiceId = (long)data.ID_ORDER;
+                                    freeOrder.ServiceId = data.ID_ORDER;
                                     freeOrder.Address = data.Address;
                                     freeOrder.Comment = data.orderComment;
                                     freeOrder.Currency = data.orderCurrency;
@@ -1673,7 +1672,7 @@ namespace SelriVio.Core
                                     DateTime orderDate = DateTime.MinValue;
                                     var freeOrder = new Order();
                                     MFData.FreeOrders.Add(freeOrder);
-                                    freeOrder.ServiceId = (long)data.OrderID;
+                                    freeOrder.ServiceId = data.OrderID;
                                     freeOrder.Address = data.OrderAddress;
                                     freeOrder.Comment = data.orderComment;
                                     freeOrder.Liters = data.OrderCarLiters ?? 0.0M;
@@ -1770,7 +1769,7 @@ namespace SelriVio.Core
                             MFData.BoosterOrders.Add(order);
                         }
                         DateTime orderDate = DateTime.MinValue;
-                        order.ServiceId = (long)data.OrderID;
+                        order.ServiceId = data.OrderID;
                         order.Address = data.Address;
                         order.Comment = data.orderComment;
                         order.Liters = data.Liters ?? 0.0M;
@@ -1980,7 +1979,7 @@ namespace SelriVio.Core
                 }
             }
 
-            return new Tuple<PromoCodeInfo, string>(ret, result?.message ?? result.ErrorMessage);
+            return new Tuple<PromoCodeInfo, string>(ret, result.message ?? result.ErrorMessage);
         }
 
         public static async Task<Tuple<string, decimal>> BoosterGetOrderCost(Order order, decimal liters)
@@ -2033,7 +2032,7 @@ namespace SelriVio.Core
                 {
                     foreach (var pt in result.PaymentTypes[0])
                     {
-                        MFData.PaymentTypes.Add((int)pt);
+                        MFData.PaymentTypes.Add(pt);
                     }
                 }
                 catch { }
@@ -2153,7 +2152,7 @@ namespace SelriVio.Core
                 {
                     try
                     {
-                        MFData.CompanyCars.Add(new BusinessLayer.ObjectModel.CompanyCar() { Name = b.AutoName, Id = b.AutoId });
+                        MFData.CompanyCars.Add(new CompanyCar() { Name = b.AutoName, Id = b.AutoId });
                     }
                     catch { }
                 }
