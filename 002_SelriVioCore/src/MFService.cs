@@ -353,7 +353,7 @@ namespace SelriVio.Core
         {
             if (!Authorized && !isReg)
             {
-                var errAuth = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var errAuth = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(errAuth))
                 {
                     return errAuth;
@@ -397,7 +397,7 @@ namespace SelriVio.Core
         {
             if (!Authorized && !IsOrg)
             {
-                var errAuth = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var errAuth = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(errAuth))
                 {
                     return errAuth;
@@ -429,7 +429,7 @@ namespace SelriVio.Core
         {
             if (!Authorized && !IsOrg)
             {
-                var errAuth = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var errAuth = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(errAuth))
                 {
                     return errAuth;
@@ -867,7 +867,7 @@ namespace SelriVio.Core
             }
             if (!Authorized)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return false;
@@ -983,7 +983,7 @@ namespace SelriVio.Core
         {
             if (!Authorized)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return false;
@@ -1093,7 +1093,7 @@ namespace SelriVio.Core
             }
             if (!Authorized)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return false;
@@ -1178,7 +1178,7 @@ namespace SelriVio.Core
         {
             if (!Authorized && !IsOrg)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return err;
@@ -1250,7 +1250,7 @@ namespace SelriVio.Core
         {
             if (!Authorized)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return err;
@@ -1294,7 +1294,7 @@ namespace SelriVio.Core
         {
             if (!Authorized)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return err;
@@ -1314,7 +1314,7 @@ namespace SelriVio.Core
         {
             if (!Authorized && !IsOrg)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return err;
@@ -1367,7 +1367,7 @@ namespace SelriVio.Core
         {
             if (!Authorized)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return err;
@@ -1407,7 +1407,7 @@ namespace SelriVio.Core
         {
             if (!Authorized)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return err;
@@ -1433,7 +1433,7 @@ namespace SelriVio.Core
 
             if (!Authorized)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return err;
@@ -1495,7 +1495,7 @@ namespace SelriVio.Core
             string err = null;
             if (!IsOrg && !Authorized)
             {
-                err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return err;
@@ -1935,7 +1935,7 @@ namespace SelriVio.Core
             string resp = null;
             if (!IsOrg && !Authorized)
             {
-                resp = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                resp = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(resp))
                 {
                     return new Tuple<PromoCodeInfo, string>(null, resp);
@@ -2007,7 +2007,7 @@ namespace SelriVio.Core
             string resp = null;
             if (!IsOrg && !Authorized)
             {
-                resp = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                resp = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(resp))
                 {
                     return resp;
@@ -2058,7 +2058,7 @@ namespace SelriVio.Core
             string resp = null;
             if (!IsOrg && !Authorized)
             {
-                resp = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                resp = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(resp))
                 {
                     return resp;
@@ -2121,7 +2121,7 @@ namespace SelriVio.Core
             string resp = null;
             if (!IsOrg && !Authorized)
             {
-                resp = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                resp = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(resp))
                 {
                     return resp;
@@ -2191,7 +2191,7 @@ namespace SelriVio.Core
 
             if (!Authorized)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return null;
@@ -2244,7 +2244,7 @@ namespace SelriVio.Core
         {
             if (!IsOrg && !Authorized)
             {
-                var err = await System.Threading.Tasks.Task.Run(() => AuthorizeExistUser());
+                var err = await Task.Run(() => AuthorizeExistUser());
                 if (!string.IsNullOrEmpty(err))
                 {
                     return null;
