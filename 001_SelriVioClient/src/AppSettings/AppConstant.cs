@@ -1,4 +1,4 @@
-namespace replace._139159_6039_4110_9148_AA672BAF3428.AppSettings
+namespace SelriVio.Client.AppSettings
 {
     public static class AppConstant
     {

@@ -1,13 +1,13 @@
+using SelriVio.Client.AppSettings;
 using SelriVio.Client.ExtendedControlsV2;
 using SelriVio.Client.Helpers;
 using SelriVio.Client.IHelpers;
 using SelriVio.Client.IHelpers.GoogleAnalHelper;
-using SelriVio.Client.IHelpers.Netvorking;
+using SelriVio.Client.IHelpers.Networking;
 using SelriVio.Core.SharedResources;
 using SelriVio.Core.SharedResources.Helpers.UrlHelpers;
 using SelriVio.Core.SharedResources.MobileServicesModels;
 using Newtonsoft.Json;
-using replace._139159_6039_4110_9148_AA672BAF3428.AppSettings;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -73,7 +73,6 @@ namespace SelriVio.Client.ClientSideV2
             InitializeComponent();
         }
 
-        #region MER-405
         private object _userLoginInfo;
         private bool _isPending;
         private string _responseToken;
@@ -113,8 +112,7 @@ namespace SelriVio.Client.ClientSideV2
                 client.DefaultRequestHeaders.Add("Authorization", _responseToken);
                 var uri = new Uri(UrlHelper.GenerateUrl(AppConstant.CLIENT_GET_ALL_CARDS, AppConstant.DATA_PROCESSOR_SERVER_HOST_NAME_URL, ""));
 
-                var response = new HttpResponseMessage();
-                response = await client.GetAsync(uri);
+                var response = await client.GetAsync(uri);
 
                 // The body is read before the status check so that a non-OK response can still be
                 // parsed as a serialized error, and so the catch blocks below can try the same
@@ -230,7 +228,6 @@ namespace SelriVio.Client.ClientSideV2
                 });
             });
         }
-        #endregion
 
         void Handle_Clicked(object sender, EventArgs e)
         {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace SelriVio.Client.IHelpers.Netvorking
+namespace SelriVio.Client.IHelpers.Networking
 {
     public interface IOperationResult<T>
     {
