@@ -22,19 +22,19 @@ namespace SelriVio.Client.ClientSideV2
         {
             if (blockSearch) return null;
             locationsHint.Clear();
-            using (HttpClient wc = new HttpClient())
+            using (HttpClient client = new HttpClient())
             {
                 // Search text is escaped so spaces, ampersands and non-Latin letters cannot break
                 // the query string; null text becomes an empty input. Region falls back to "RU"
                 // when no country setting is loaded.
-                Uri l = new Uri(string.Format(MapApiHost + "/maps/api/place/autocomplete/json?" + "input={0}&types=geocode&region={1}&key={2}",
+                Uri uri = new Uri(string.Format(MapApiHost + "/maps/api/place/autocomplete/json?" + "input={0}&types=geocode&region={1}&key={2}",
                     Uri.EscapeDataString(entrySearch.Text ?? string.Empty),
                     MFData.CurrentCountrySetting?.countryCode ?? "RU", MapApiKey));
                 try
                 {
                     // ConfigureAwait(false) means the rest runs off the UI thread, so nothing
                     // below may touch controls.
-                    var json = await wc.GetStringAsync(l).ConfigureAwait(continueOnCapturedContext: false);
+                    var json = await client.GetStringAsync(uri).ConfigureAwait(continueOnCapturedContext: false);
                     dynamic search = JsonConvert.DeserializeObject(json);
                     if (json == null) return locationsHint;
                     // Get array of matches

@@ -64,14 +64,13 @@ namespace SelriVio.Client.ClientSideV2
 
             string payment = await MFService.GetPaymentTypes();
 
-            string res = payment;
             // The result is applied on the main thread because LoadAreasData runs on a background
             // task.
             Device.BeginInvokeOnMainThread(() =>
             {
                 // The card icon is hidden only when no payment types are returned and the cached
                 // list contains type 0.
-                if (string.IsNullOrEmpty(res) && MFData.PaymentTypes.Contains(0))
+                if (string.IsNullOrEmpty(payment) && MFData.PaymentTypes.Contains(0))
                 {
                     imgCard.IsVisible = false;
                 }
@@ -82,7 +81,7 @@ namespace SelriVio.Client.ClientSideV2
             });
         }
 
-        async void prepareMap(object sender, EventArgs e)
+        async void UpdatePaymentRestriction()
         {
             try
             {
@@ -98,7 +97,7 @@ namespace SelriVio.Client.ClientSideV2
             }
         }
 
-        async void prepareMap()
+        async void UpdatePaymentInfo()
         {
             try
             {

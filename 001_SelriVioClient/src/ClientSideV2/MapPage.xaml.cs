@@ -60,8 +60,8 @@ namespace SelriVio.Client.ClientSideV2
                 pricesActual = false;
 
                 OrderDetailInfo.CloseView();
-                prepareMap();
-                prepareMap(this, EventArgs.Empty);
+                UpdatePaymentInfo();
+                UpdatePaymentRestriction();
 
                 UpdateMapAreas();
             }
@@ -245,7 +245,6 @@ namespace SelriVio.Client.ClientSideV2
 
                             if ((positions != null) && (positions.Count() > 0))
                             {
-                                lonlat = new GeoLocation();
                                 lonlat.Latitude = positions.First().Latitude;
                                 lonlat.Longitude = positions.First().Longitude;
                             }

@@ -141,21 +141,21 @@ namespace SelriVio.Client.ClientSideV2
             PersonalDiscountLb.Text = MFData.ActiveClient.Discount + "% (" + discountByLiterPersonal + " " + MFData.FuelCostItem + ")";
 
             //по времени
-            List<FuelTypeDiscountByTime> DBT = Order.FuelType.DiscountByTime;
+            List<FuelTypeDiscountByTime> discountsByTime = Order.FuelType.DiscountByTime;
             // The block is cleared before the early return, so an empty discount list leaves no
             // old rows.
             slTimeDiscount.Children.Clear();
-            if (DBT == null || DBT.Count == 0)
+            if (discountsByTime == null || discountsByTime.Count == 0)
             {
                 return;
             }
             Grid grid = new Grid() { };
-            var A = DateTime.Now;
+            var now = DateTime.Now;
             var promoIsAllowed = true;
             bool discountIsSet = false;
-            for (int i = 0; i < DBT.Count; i++)
+            for (int i = 0; i < discountsByTime.Count; i++)
             {
-                var dbt = DBT[i];
+                var dbt = discountsByTime[i];
                 var discountIsActive = false;
                 // Only the first active entry sets the discount and the promo rule. Every entry is
                 // still rendered, and entries after it show as unchecked.
@@ -163,13 +163,13 @@ namespace SelriVio.Client.ClientSideV2
                 {
                     if (dbt.ConsiderTime)
                     {
-                        var d1 = new DateTime(A.Year, A.Month, A.Day, dbt.TimeFrom.Value.Hours, dbt.TimeFrom.Value.Minutes, 0);
-                        var d2 = new DateTime(A.Year, A.Month, A.Day, dbt.TimeTo.Value.Hours, dbt.TimeTo.Value.Minutes, 0);
+                        var d1 = new DateTime(now.Year, now.Month, now.Day, dbt.TimeFrom.Value.Hours, dbt.TimeFrom.Value.Minutes, 0);
+                        var d2 = new DateTime(now.Year, now.Month, now.Day, dbt.TimeTo.Value.Hours, dbt.TimeTo.Value.Minutes, 0);
                         // A window whose start is later than its end, for example 22:00 to 06:00,
                         // runs past midnight, so its end moves to the next day.
                         if (dbt.TimeFrom.Value > dbt.TimeTo.Value)
                             d2 = d2.AddDays(1);
-                        discountIsActive = A >= d1 && A <= d2;
+                        discountIsActive = now >= d1 && now <= d2;
                         if (!discountIsActive)
                         {
                             // A past-midnight window can also have started the day before. At
@@ -178,7 +178,7 @@ namespace SelriVio.Client.ClientSideV2
                             {
                                 d1 = d1.AddDays(-1);
                                 d2 = d2.AddDays(-1);
-                                discountIsActive = (A >= d1 && A <= d2);
+                                discountIsActive = (now >= d1 && now <= d2);
                             }
                         }
                     }

@@ -51,7 +51,7 @@ namespace SelriVio.Client.ClientSideV2
             {
                 btnConfirm.HeightRequest = 50;
                 btnConfirm.Margin = new Thickness(0, 10, 0, 0);
-                NativePicker.NativeValueChanged += TimePicker2_DateChanged;
+                NativePicker.NativeValueChanged += TimePicker_DateChanged;
             }
             else
             {
@@ -65,7 +65,7 @@ namespace SelriVio.Client.ClientSideV2
 
                 timePicker.Content = picker;
                 picker.Time = new TimeSpan(DateTime.Now.AddHours(1).Hour, DateTime.Now.Minute, 0);
-                picker.DateChanged += TimePicker2_DateChanged;
+                picker.DateChanged += TimePicker_DateChanged;
             }
 
             btnConfirm.Clicked += BtnConfirm_Clicked;
@@ -80,13 +80,13 @@ namespace SelriVio.Client.ClientSideV2
             btnConfirm.Text = "dialog-accept".Translate();
         }
 
-        private void TimePicker2_DateChanged(DateTime obj)
+        private void TimePicker_DateChanged(DateTime time)
         {
             // The times are compared as hours of the day only. The dates are handled separately
             // through StartDate and EndDate.
             double? timeEnd = EndTime?.TimeOfDay.TotalHours;
-            double timeStart = obj.TimeOfDay.TotalHours;
-            double? timeHoursEnd;
+            double timeStart = time.TimeOfDay.TotalHours;
+            double? timeHoursStart;
 
             // A start opacity of 1 means the picker is editing the start time. The other branch
             // handles the end time.
@@ -98,7 +98,7 @@ namespace SelriVio.Client.ClientSideV2
                 {
                     if (timeStart + 1 >= 24)
                     {
-                        EndTime = obj.AddHours(1);
+                        EndTime = time.AddHours(1);
                         EndDate = StartDate.Value.AddDays(1);
                         // The end-day cell is found by its day number. If the end day falls in the
                         // next month, it is not shown on this grid, so no cell gets circled.
@@ -110,20 +110,20 @@ namespace SelriVio.Client.ClientSideV2
                         return;
                     }
 
-                    EndTime = obj.AddHours(1);
+                    EndTime = time.AddHours(1);
                 }
 
                 return;
             }
 
-            double timeHoursStart = obj.TimeOfDay.TotalHours;
-            timeHoursEnd = StartTime?.TimeOfDay.TotalHours;
+            double timeHoursEnd = time.TimeOfDay.TotalHours;
+            timeHoursStart = StartTime?.TimeOfDay.TotalHours;
 
             // This branch handles an end time at or before the start time, or an end time earlier
             // than 01:00. In those cases the start has to move back by an hour.
-            if (EndTime != null && (timeHoursStart <= timeHoursEnd || timeHoursStart - 1 <= 0))
+            if (EndTime != null && (timeHoursEnd <= timeHoursStart || timeHoursEnd - 1 <= 0))
             {
-                if (timeHoursStart - 1 <= 0)
+                if (timeHoursEnd - 1 <= 0)
                 {
                     // On today's date the start cannot move to the previous day, so the picker is
                     // pushed to one hour after the current start time instead.
@@ -142,7 +142,7 @@ namespace SelriVio.Client.ClientSideV2
                         return;
                     }
 
-                    StartTime = obj.AddHours(-1);
+                    StartTime = time.AddHours(-1);
                     // The start moves to the day before the end day. If that day is in the
                     // previous month, no cell is circled.
                     StartDate = EndDate.Value.AddDays(-1);

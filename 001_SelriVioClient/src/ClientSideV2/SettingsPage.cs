@@ -133,10 +133,10 @@ namespace SelriVio.Client.ClientSideV2
             indicator.IsVisible = indicator.IsRunning = true;
             // The picker holds display names, so the selected name is mapped back to its
             // LangReduction. An unmatched name yields null and the culture is left unchanged.
-            string langInt = MFService.Languages.FirstOrDefault(x => x.LangName == pkrLanguage.PickerControl.SelectedItem.ToString())?.LangReduction;
-            if (!string.IsNullOrEmpty(langInt))
+            string langCode = MFService.Languages.FirstOrDefault(x => x.LangName == pkrLanguage.PickerControl.SelectedItem.ToString())?.LangReduction;
+            if (!string.IsNullOrEmpty(langCode))
 			{
-				await MFData.SetCurrentCulture(langInt);
+				await MFData.SetCurrentCulture(langCode);
                 UpdateTranslations();
 			}
 			indicator.IsVisible = indicator.IsRunning = false;

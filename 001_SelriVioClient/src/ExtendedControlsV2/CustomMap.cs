@@ -57,9 +57,9 @@ namespace SelriVio.Client.ExtendedControlsV2
         /// </summary>
         public static MapSpan GetStartMapPoint()
         {
-            var lastKnownNgs = DependencyService.Get<IAPIHelper>().GetLastKnownLocation();
-            if (lastKnownNgs != null)
-                return new MapSpan(new Position(lastKnownNgs.Latitude, lastKnownNgs.Longitude), 0, 0);
+            var lastKnownLocation = DependencyService.Get<IAPIHelper>().GetLastKnownLocation();
+            if (lastKnownLocation != null)
+                return new MapSpan(new Position(lastKnownLocation.Latitude, lastKnownLocation.Longitude), 0, 0);
             return new MapSpan(new Position(0, 0), 0, 0);
         }
 

@@ -13,7 +13,6 @@ namespace SelriVio.Client.ClientSide.Converter
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            int i = -1;
             decimal? val = value as decimal?;
 
             if (!val.HasValue)
@@ -21,7 +20,7 @@ namespace SelriVio.Client.ClientSide.Converter
                 return null;
             }
 
-            if (val == i)
+            if (val == -1)
             {
                 return "order-fulltank".Translate(); 
             }

@@ -28,12 +28,12 @@ namespace SelriVio.Client.ClientSide.Helper
         /// </summary>
         public static List<Car> GetCarList(this List<Car> Cars)
         {
-            List<Car> GetCarList = new List<Car>();
+            List<Car> copies = new List<Car>();
             foreach(var car in Cars)
             {
-                GetCarList.Add(car.Clone());
+                copies.Add(car.Clone());
             }
-            return GetCarList;
+            return copies;
         }
 
         /// <summary>

@@ -344,8 +344,8 @@ namespace SelriVio.Client.ClientSideV2.Views
                 // Recalculate first so the limits and totals below match the current picker and
                 // entry, not a stale state.
                 CalcTotalSum();
-                decimal minLitres = curFuel?.MinQuantity ?? (decimal)FuelType.MIN_QUANTITY;
-                decimal maxLitres = curFuel?.MaxQuantity ?? (decimal)FuelType.MAX_QUANTITY;
+                decimal minLitres = curFuel?.MinQuantity ?? FuelType.MIN_QUANTITY;
+                decimal maxLitres = curFuel?.MaxQuantity ?? FuelType.MAX_QUANTITY;
                 if (!MFService.IsOrg)
                 {
                     // Organisation clients may continue at a zero price; others are stopped when

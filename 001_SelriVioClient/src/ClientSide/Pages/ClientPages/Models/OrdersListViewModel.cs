@@ -36,19 +36,19 @@ namespace SelriVio.Client.ClientSide.Pages.ClientPages.Models
                     }
                 }
 
-                OrderView s = new OrderView() { SerialNumber = o.Number, Order = o, IsSelected = false };
-                Orders.Add(s);
+                OrderView orderView = new OrderView() { SerialNumber = o.Number, Order = o, IsSelected = false };
+                Orders.Add(orderView);
                 if (o.Car?.Photo != null)
                 {
                     // The factory opens a new stream over the photo bytes each time the image
                     // source is read.
-                    s.CarImage = ImageSource.FromStream(() => new MemoryStream(o.Car.Photo));
+                    orderView.CarImage = ImageSource.FromStream(() => new MemoryStream(o.Car.Photo));
                 }
                 else
                 {
                     // Without a photo, the image is given by the name string of the bundled car
                     // image.
-                    s.CarImage = "CarImage";
+                    orderView.CarImage = "CarImage";
                 }
 
 
@@ -58,7 +58,7 @@ namespace SelriVio.Client.ClientSide.Pages.ClientPages.Models
                     // calculating placeholder shows.
                     if (o.BoosterArriveTime.Value != DateTime.MinValue)
                     {
-                        s.TimeLeft = (o.BoosterArriveTime.Value - DateTime.Now).ToReadableString();
+                        orderView.TimeLeft = (o.BoosterArriveTime.Value - DateTime.Now).ToReadableString();
                     }
 
                 }
