@@ -198,7 +198,7 @@ namespace SelriVio.Client.ClientSideV2
         private async Task _successCallback(IOperationResult<List<PaymentCardResponse>> requestResult)
         {
             _GAHelper.CreateMessageHitEvent("GetUserCustomerCards Success", false);
-            await System.Threading.Tasks.Task.Run(delegate
+            await Task.Run(delegate
            {
                Device.BeginInvokeOnMainThread(() =>
                {
@@ -213,7 +213,7 @@ namespace SelriVio.Client.ClientSideV2
             _GAHelper.CreateMessageHitEvent("Fail");
             // The popup is pushed through Device.BeginInvokeOnMainThread because this callback can
             // run after an await that may not be on the UI thread.
-            await System.Threading.Tasks.Task.Run(delegate
+            await Task.Run(delegate
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
