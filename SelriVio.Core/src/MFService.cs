@@ -961,7 +961,8 @@ namespace SelriVio.Core
                             }
                         }
 
-                        MFData.ActiveClient.Discount = (int)discount;
+                        if (MFData.ActiveClient != null)
+                            MFData.ActiveClient.Discount = (int)discount;
 
                         found.DateActual = DateTime.Now;
                         found.Actual = true;
